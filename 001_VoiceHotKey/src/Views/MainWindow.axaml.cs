@@ -1,0 +1,303 @@
+using System;
+using System.ComponentModel;
+using System.Threading.Tasks;
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Input;
+using Avalonia.Interactivity;
+using Avalonia.Markup.Xaml;
+using Avalonia.VisualTree;
+using Microsoft.Extensions.DependencyInjection;
+using NLog;
+using ReactiveUI;
+using VoiceHotKey.Services;
+using VoiceHotKey.UI.Permissions;
+using VoiceHotKey.Utils;
+using VoiceHotKey.ViewModels;
+using LogLevel = Avalonia.Logging.LogLevel;
+
+namespace VoiceHotKey.Views
+{
+    internal partial class MainWindow : Window
+    {
+        private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
+      
+        public MainWindow()
+        {
+            InitializeComponent();
+
+            if (Global.PreJIT)
+            {
+                IsHitTestVisible = false;
+                ShowInTaskbar = false;
+                ShowActivated = false;
+                ExtendClientAreaToDecorationsHint = true;
+                ExtendClientAreaChromeHints = Avalonia.Platform.ExtendClientAreaChromeHints.NoChrome;
+                ExtendClientAreaTitleBarHeightHint = -1;
+                Opacity = 0;
+
+                MaxWidth = double.PositiveInfinity;
+                MinWidth = 0;
+                MaxHeight = double.PositiveInfinity;
+                WindowState = WindowState.FullScreen;
+                Loaded += OnLoaded;
+                if (Global.SoftwareRendering)
+                {
+                    TransparencyLevelHint = new[] { WindowTransparencyLevel.Transparent };
+                }
+
+                return;
+            }
+
+            
+            Closing += OnClosing;
+            Opened += OnOpened;
+            Loaded += OnLoaded;
+        }
+        
+        private async void OnOpened(object? sender, EventArgs e)
+        {
+            if (App.ServiceProvider is not null)
+            {
+                if (MainView.TabControl.SelectedIndex == 0)
+                {
+                    await Task.Delay(200);
+                    MainView.AccountView.FocusEmail();
+                }
+            }
+        }
+
+        public bool ForceClose { get; set; }
+        private void OnClosing(object? sender, WindowClosingEventArgs e)
+        {
+            if (DataContext is MainViewModel mainViewModel)
+            {
+                mainViewModel.PropertyChanged -= MainViewModelOnPropertyChanged;
+            }
+            LoadingViewProgressBar.IsIndeterminate = false;
+            
+            var sp = App.ServiceProvider;
+            var ffm = Global.ShouldForceMinimizeWindow();
+            if (ForceClose && !ffm)
+            {
+                return;
+            }
+            if (sp is null)
+            {
+                return;
+            }
+
+            try
+            {
+                var appOptionsManager = sp.GetRequiredService<IAppOptionsManager>();
+                if (!appOptionsManager.System.MinimizeWindow && !ffm)
+                {
+                    return;
+                }
+
+                e.Cancel = true;
+                WindowState = WindowState.Minimized;
+            }
+            catch
+            {
+                //ignored
+            }
+        }
+        
+        
+        private async void OnLoaded(object? sender, RoutedEventArgs e)
+        {
+            if (App.ServiceProvider is null)
+            {
+                var sp = await  Task.Run(()=>new VoiceHotKeyAppBuilder().Build());
+                App.ServiceProvider = sp;
+            }
+
+            var scope = await Task.Run(() => App.ServiceProvider.CreateScope());
+            Closed += (_, _) => scope.Dispose();
+            var mainVm = await Task.Run(() => scope.ServiceProvider.GetRequiredService<MainViewModel>());
+            DataContext = mainVm;
+            mainVm.PropertyChanged += MainViewModelOnPropertyChanged;
+            OKButton.Command = mainVm.CloseCommand;
+
+
+            if (App.ServiceProvider is not null && !Global.PreJIT)
+            {
+                var appOptionsManager = App.ServiceProvider.GetRequiredService<IAppOptionsManager>();
+#if APP_STORE
+                var c = appOptionsManager.System.RequestKeyboardPermissionInAppStore;
+                if (c)
+                {
+                    var dialog = new KeyboardPermissionView
+                    {  DataContext = mainVm.KeyboardPermissionViewModel, SizeToContent = SizeToContent.Manual };
+                    mainVm.KeyboardPermissionDialogClosed += (_, r) => dialog.Close(r);
+                    dialog.Closed += OnKeyboardPermissionDialogClosed;
+                    await dialog.ShowDialog(this);
+                    appOptionsManager.System.RequestKeyboardPermissionInAppStore = false;
+
+                
+                }
+#endif
+                var openCount = appOptionsManager.System.WindowOpenCount;
+                if (openCount >= 2 && !Global.RunOnStartUp)
+                {
+                    var dialog = new StartupPermissionView
+                    {  DataContext = mainVm.StartupPermissionViewModel, SizeToContent = SizeToContent.Manual };
+                    mainVm.StartupPermissionDialogClosed += (_, r) => dialog.Close(r);
+                    dialog.Closed += OnStartupPermissionDialogClosed;
+                    await dialog.ShowDialog(this);
+
+                }
+                await Global.Setup();
+                var appResources = Application.Current;
+                if (appResources != null)
+                {
+                    appResources.RequestedThemeVariant = appOptionsManager.System.Theme.ToThemeVariant();
+                }
+                
+            }
+           
+            if (VoiceHotKeyAppBuilder.ApplicationViewModel is null)
+            {
+                VoiceHotKeyAppBuilder.ApplicationViewModel = await Task.Run(() => App.ServiceProvider.GetRequiredService<ApplicationViewModel>());
+            }
+
+            if (VoiceHotKeyAppBuilder.ApplicationViewModel != null)
+            {
+                VoiceHotKeyAppBuilder.ApplicationViewModel.InitializeConsole();
+            }
+            AppView.IsVisible = true;
+            LoadingView.IsVisible = false;
+            if (ENV.Windows_Store)
+            {
+                Global.Microphone.UpdateDevices();
+                Global.Speaker.UpdateDevices();    
+            }
+            
+        }
+
+        private void OnKeyboardPermissionDialogClosed(object? sender, EventArgs e)
+        {
+            if (DataContext is MainViewModel mainViewModel)
+            {
+                mainViewModel.SettingsViewModel.RaisePropertyChanged(nameof(mainViewModel.SettingsViewModel.AllowTrackingKeyboard));
+            }
+        }
+
+        private void OnStartupPermissionDialogClosed(object? sender, EventArgs e)
+        {
+            if (DataContext is MainViewModel mainViewModel)
+            {
+                mainViewModel.SettingsTabViewModel.RaisePropertyChanged(nameof(mainViewModel.SettingsTabViewModel.RunOnStartUp));
+            }
+        }
+      
+        private void MainViewModelOnPropertyChanged(object? sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == nameof(MainViewModel.Title))
+            {
+                Title = ((MainViewModel) sender!).Title;
+            }
+        }
+
+
+        private void WindowBase_OnActivated(object? sender, EventArgs e)
+        {
+
+            Global.UpdateLastRemindTimestamp();
+            if (Global.RefreshOnFocus)
+            {
+                Global.RefreshOnFocus = false;
+                try
+                {
+                    var main = AvaloniaUtils.GetMainWindowOrDefault();
+                    if (main is null)
+                    {
+                        var sp = App.ServiceProvider;
+                        if (sp is not null)
+                        {
+                            var s = sp.GetRequiredService<IAccountService>();
+                        
+                            Task.Run(s.MeAsync).ContinueWith(x=>
+                            {
+                                if (x.Exception is not null)
+                                {
+                                    Logger.Error(x.Exception, "Failed to refresh user info");
+                                }
+                            });
+                        }
+                        return;
+                    }
+
+                    if (main.DataContext is MainViewModel mainViewModel)
+                    {
+                        mainViewModel.AccountViewModel.RefreshMeAsync().ContinueWith(t =>
+                        {
+                            if (t.Exception is not null)
+                            {
+                                Logger.Error(t.Exception, "Failed to refresh user info");
+                            }
+                        });
+                    }
+                
+                }
+                catch (Exception exception)
+                {
+                    Logger.Error(exception, "Failed to refresh user info");
+                }
+            }
+        }
+
+        private void Button_OnClick(object? sender, RoutedEventArgs e)
+        {
+            Close();
+        }
+
+        private TView? GetView<TView>(MainWindowTabs tab, int attempt = 0) where TView : class
+        {
+            if (attempt > 10)
+            {
+                return null;
+            }
+
+            if (MainView.TabControl.SelectedItem is TabItem tabItem)
+            {
+                if (tabItem.Content is TView view )
+                {
+                    return view;
+                }
+                if (tabItem.Content is Control control && control.FindDescendantOfType<TView>() is {} tView)
+                {
+                    return tView;
+                }
+            }
+
+            MainView.TabControl.SelectedIndex = (int)tab;
+            return GetView<TView>(tab, attempt + 1);
+
+        }
+
+        public void FocusFilesFinalTextBox()
+        {
+            if (GetView<VoiceHotKey.UI.Files.FilesView>(MainWindowTabs.Files) is not { } view)
+            {
+                return;
+            }
+
+            if (view.DataContext is VoiceHotKey.UI.Files.FilesViewModel vm)
+            {
+                vm.ClearErrorAndFile();
+            }
+            view.FinalTextBox.Focus(NavigationMethod.Unspecified);
+        }
+        
+        public void FocusEmail()
+        {
+            if (GetView<VoiceHotKey.UI.Account.AccountView>(MainWindowTabs.Main) is not { } view)
+            {
+                return;
+            }
+            view.FocusEmail();
+        }
+    }
+}
