@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using Avalonia;
 using Avalonia.ReactiveUI;
 using Microsoft.Extensions.DependencyInjection;
-using NuGet.Versioning;
 using Velopack;
 using VoiceHotKey.Desktop.Platforms;
 using VoiceHotKey.Desktop.Platforms.Audio;
@@ -33,10 +32,10 @@ class Program
     {
         VoiceHotKeyAppBuilder.UsePlatform = UsePlatform;
         VelopackApp.Build()
-            .WithBeforeUpdateFastCallback(BeforeUpdateCallback)
-            .WithBeforeUninstallFastCallback(UninstallHook)
-            .WithAfterInstallFastCallback(InstallHook)
-            .WithAfterUpdateFastCallback(UpdateHook)
+            .OnBeforeUpdateFastCallback(BeforeUpdateCallback)
+            .OnBeforeUninstallFastCallback(UninstallHook)
+            .OnAfterInstallFastCallback(InstallHook)
+            .OnAfterUpdateFastCallback(UpdateHook)
             .Run();
 
         // The install and update hooks set PreJIT. The process then must not start the normal UI
@@ -217,9 +216,9 @@ class Program
     public static AppBuilder BuildAvaloniaApp()
     {
         var builder = AppBuilder.Configure<App>()
-                                .UseWin32();
+                                .UsePlatformDetect();
         // use software rendering if windows version is older than windows 10.
-        if (!OperatingSystem.IsWindowsVersionAtLeast(10, 0, 0, 0))
+        if (OperatingSystem.IsWindows() && !OperatingSystem.IsWindowsVersionAtLeast(10, 0, 0, 0))
         {
             // Before Windows 10, only the software renderer is offered to Avalonia.
             Global.SoftwareRendering = true;

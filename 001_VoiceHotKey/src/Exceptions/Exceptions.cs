@@ -1,7 +1,7 @@
 using System.Net;
 using VoiceHotKey.Lang;
 using VoiceHotKey.Services;
-using static VoiceHotKey.Services.VoiceHotKeyService;
+using VoiceHotKey.Services.VoiceHotKeyService;
 
 namespace VoiceHotKey.Exceptions;
 

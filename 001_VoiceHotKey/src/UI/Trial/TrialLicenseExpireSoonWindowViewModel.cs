@@ -6,7 +6,7 @@ using VoiceHotKey.Utils;
 
 namespace VoiceHotKey.UI.Trial;
 
-using static VoiceHotKeyService;
+using VoiceHotKey.Services.VoiceHotKeyService;
 
 internal class TrialLicenseExpireSoonWindowViewModel : ReactiveObject
 {

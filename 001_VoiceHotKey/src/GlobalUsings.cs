@@ -1,0 +1,1 @@
+global using VoiceHotKeyService = VoiceHotKey.Services.VoiceHotKeyService;
