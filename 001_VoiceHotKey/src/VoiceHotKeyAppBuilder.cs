@@ -12,6 +12,7 @@ using NLog.Config;
 using NLog.Extensions.Logging;
 using NLog.Targets;
 using NLog.Targets.Wrappers;
+using static Microsoft.Extensions.Logging.LoggingBuilderExtensions;
 using VoiceHotKey.ActionsHandlers;
 using VoiceHotKey.Activation;
 using VoiceHotKey.Lang;
@@ -34,13 +35,17 @@ using VoiceHotKey.UI.Settings;
 using VoiceHotKey.UI.Settings.Fragments;
 using VoiceHotKey.UI.Settings.Fragments.HotKeysEditor;
 using VoiceHotKey.UI.Trial;
-using VoiceHotKey.Windows;
 
 namespace VoiceHotKey
 {
     internal sealed class VoiceHotKeyAppBuilder
     {
         public static Action<IServiceCollection>? UsePlatform { get; set; }
+
+        /// <summary>
+        /// The tray view model of the running program, made by Build.
+        /// </summary>
+        public static ApplicationViewModel? ApplicationViewModel { get; set; }
 
         public ServiceProvider Build()
         {
@@ -155,6 +160,11 @@ namespace VoiceHotKey
                 {
                     Avalonia.Threading.Dispatcher.UIThread.Invoke(() => globalMouseHook.Hook());
                 }
+
+                // The monitor subscribes to the hooks when it is made and the tray view model runs
+                // the sessions it starts: both exist from the start, with or without a window.
+                serviceProvider.GetRequiredService<ActivationMonitor>();
+                ApplicationViewModel = serviceProvider.GetRequiredService<ApplicationViewModel>();
             }
 
             serviceProvider.GetRequiredService<IUpdatesManagement>().ScheduleAutoUpdate();

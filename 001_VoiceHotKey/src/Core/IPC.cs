@@ -18,9 +18,10 @@ internal static class IPC
     private static readonly CancellationTokenSource CancellationTokenSource = new();
 
     /// <summary>
-    /// Errors are logged rather than thrown, so a failed send does not stop the caller.
+    /// Errors are logged rather than thrown, so a failed send does not stop the caller; false then
+    /// tells that no other instance took the command.
     /// </summary>
-    public static void SendCommand(string command)
+    public static bool SendCommand(string command)
     {
         try
         {
@@ -31,10 +32,12 @@ internal static class IPC
             writer.WriteLine(command);
             writer.Flush();
             Logger.Trace("Send IPC {command} to other instance", command);
+            return true;
         }
         catch (Exception ex)
         {
             Logger.Error(ex, "failed to send command {command}", command);
+            return false;
         }
     }
 

@@ -13,6 +13,7 @@ namespace VoiceHotKey.Core;
 [JsonSerializable(typeof(VoiceHotKey.Settings.NotificationsOptions))]
 [JsonSerializable(typeof(VoiceHotKey.Settings.AIOptions))]
 [JsonSerializable(typeof(VoiceHotKey.Settings.HotKeysOptions))]
+[JsonSerializable(typeof(VoiceHotKey.Settings.SubstitutionOptions))]
 
 #pragma warning restore CA1852 // 可以将类型设为“sealed”，因为没有已知的内部子类型
 internal partial class OptionsSourceGenerationContext : JsonSerializerContext

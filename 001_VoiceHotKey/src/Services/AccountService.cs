@@ -136,7 +136,7 @@ internal class AccountService : IAccountService, IDisposable
         var localeFromOptions = Settings.UIOptions.Instance.CultureName ?? "en";
         // Ticks are 100-nanosecond units, so one second adds 10,000,000.
         var timestamp = DateTime.UtcNow.Ticks;
-        var baseUrl = "https://api.dictation-app.example";
+        var baseUrl = VoiceHotKeyService.VoiceHotKeyBackendClient.VoiceHotKeyBackendBaseAddress;
         var token = _appOptionsManager.AccountOptions.Load().Token;
         return $"{baseUrl}/subscription/plans?locale={localeFromOptions}&timestamp={timestamp}&token={token}";
     }
@@ -145,7 +145,7 @@ internal class AccountService : IAccountService, IDisposable
     {
         var localeFromOptions = Settings.UIOptions.Instance.CultureName ?? "en";
         var timestamp = DateTime.UtcNow.Ticks;
-        var baseUrl = "https://api.dictation-app.example";
+        var baseUrl = VoiceHotKeyService.VoiceHotKeyBackendClient.VoiceHotKeyBackendBaseAddress;
         var token = _appOptionsManager.AccountOptions.Load().Token;
         return $"{baseUrl}/subscription/plans?locale={localeFromOptions}&timestamp={timestamp}&token={token}";
     }

@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Text.Json.Serialization;
 using VoiceHotKey.Services;
+using VoiceHotKey.Services.VoiceHotKeyService;
 
 namespace VoiceHotKey.Services
 {
@@ -9,17 +11,28 @@ namespace VoiceHotKey.Services
     /// added here is picked up when the project is rebuilt. Null strings are written as JSON null
     /// unless that context's options say otherwise.
     /// </summary>
-    public class ProblemReportData {
-        public string? InternalUserId { get; set; }
-        public string? OS { get; set; }
-        public string? App { get; set; }
-        public string? Version { get; set; }
-        public string? Hardware { get; set; }
-        /// <summary>
-        /// Non-nullable, so an unset value is sent as DateTime.MinValue rather than omitted.
-        /// System.Text.Json writes ISO 8601, and the DateTimeKind decides the suffix: Utc adds "Z",
-        /// Local adds the machine's offset, Unspecified adds none.
-        /// </summary>
-        public DateTime Date { get; set; }
+    public record ProblemReportData(
+        string Text,
+        string Phone,
+        UserDto? User,
+        UserLicenseDto? License,
+        string App,
+        string DeviceId,
+        string? OS,
+        InfoData Info);
+
+    /// <summary>
+    /// Sent as the "data" part, each file as a part of its own.
+    /// </summary>
+    public class ProblemReport
+    {
+        public ProblemReportData Data { get; set; }
+        public IEnumerable<ProblemReportFile> Files { get; set; } = Array.Empty<ProblemReportFile>();
+    }
+
+    public class ProblemReportFile
+    {
+        public string Name { get; set; }
+        public byte[] Data { get; set; }
     }
 }

@@ -66,6 +66,13 @@ namespace VoiceHotKey.UI
                         RecordingImage.IsVisible = false;
                         AIImage.IsVisible = false;
                         break;
+                    case Status.Record:
+                        // Back from Transcribe or AI in split mode (AutoTranscribe).
+                        CancelButton.IsVisible = false;
+                        TranscribeImage.IsVisible = false;
+                        RecordingImage.IsVisible = true;
+                        AIImage.IsVisible = false;
+                        break;
                     case Status.AI:
                         CancelButton.IsVisible = false;
                         TranscribeImage.IsVisible = false;

@@ -1,4 +1,5 @@
 using System;
+using System.Windows.Input;
 using ReactiveUI;
 
 namespace VoiceHotKey.ViewModels;
@@ -15,7 +16,7 @@ internal sealed class ActionButtonViewModel : ReactiveObject
     {
     }
 
-    public ActionButtonViewModel(string displayName, IReactiveCommand command)
+    public ActionButtonViewModel(string displayName, ICommand command)
     {
         DisplayName = displayName;
         ActionCommand = command;
@@ -23,5 +24,5 @@ internal sealed class ActionButtonViewModel : ReactiveObject
 
     public string DisplayName { get; }
 
-    public IReactiveCommand ActionCommand { get; }
+    public ICommand ActionCommand { get; }
 }

@@ -69,6 +69,15 @@ internal class ApplicationViewModel : ReactiveObject
         _remindService.RemindRequired += RemindServiceOnRemindRequired;
     }
 
+    /// <summary>
+    /// Called once the main window has loaded. The hotkeys need nothing more: VoiceHotKeyAppBuilder
+    /// made the activation monitor and this view model at start.
+    /// </summary>
+    public void InitializeConsole()
+    {
+        Logger.Info("Main window loaded");
+    }
+
     private void RemindServiceOnRemindRequired(object sender, EventArgs e)
     {
         _notificationService.Remind();

@@ -1,13 +1,16 @@
 using System;
 using System.Collections.ObjectModel;
+using System.Windows.Input;
 using ReactiveUI;
 using VoiceHotKey.UI.About;
 using VoiceHotKey.UI.Account;
 using VoiceHotKey.UI.AI;
 using VoiceHotKey.UI.Files;
 using VoiceHotKey.UI.History;
+using VoiceHotKey.UI.Permissions;
 using VoiceHotKey.UI.Settings;
 using VoiceHotKey.UI.Settings.Fragments;
+using VoiceHotKey.Utils;
 
 namespace VoiceHotKey.ViewModels;
 
@@ -27,6 +30,19 @@ internal sealed class MainViewModel : ReactiveObject, IDisposable
     public AITabViewModel AITabViewModel { get; }
     public SubstitutionsEditorViewModel SubstitutionsEditorViewModel { get; }
     public FilesViewModel FilesViewModel { get; }
+    public StartupPermissionViewModel StartupPermissionViewModel { get; }
+    public KeyboardPermissionViewModel KeyboardPermissionViewModel { get; }
+
+    /// <summary>
+    /// Raised with the user's answer when a permission dialog's button is clicked.
+    /// </summary>
+    public event EventHandler<bool>? StartupPermissionDialogClosed;
+    public event EventHandler<bool>? KeyboardPermissionDialogClosed;
+
+    /// <summary>
+    /// The OK button: closes the main window, which closes or minimizes as the options say.
+    /// </summary>
+    public ICommand CloseCommand { get; } = ReactiveCommand.Create(() => AvaloniaUtils.GetMainWindowOrDefault()?.Close());
 
     /// <summary>
     /// Rebuilt on every tab change; tabs that don't implement IHaveActions leave it empty.
@@ -34,7 +50,8 @@ internal sealed class MainViewModel : ReactiveObject, IDisposable
     public ObservableCollection<ActionButtonViewModel> ActionButtons { get; } = [];
 
 
-    public MainViewModel(FilesViewModel filesViewModel, AccountViewModel accountViewModel, SettingsViewModel settingsViewModel, SettingsTabViewModel settingsTabViewModel, AITabViewModel aiTabViewModel,  HistoryViewModel historyViewModel, AboutViewModel aboutViewModel, IUpdatesManagement updatesManagement, SubstitutionsEditorViewModel substitutionsEditorViewModel)
+    public MainViewModel(FilesViewModel filesViewModel, AccountViewModel accountViewModel, SettingsViewModel settingsViewModel, SettingsTabViewModel settingsTabViewModel, AITabViewModel aiTabViewModel,  HistoryViewModel historyViewModel, AboutViewModel aboutViewModel, IUpdatesManagement updatesManagement, SubstitutionsEditorViewModel substitutionsEditorViewModel,
+        StartupPermissionViewModel startupPermissionViewModel, KeyboardPermissionViewModel keyboardPermissionViewModel)
     {
         SettingsTabViewModel = settingsTabViewModel;
         _updatesManagement = updatesManagement;
@@ -45,6 +62,10 @@ internal sealed class MainViewModel : ReactiveObject, IDisposable
         AboutViewModel = aboutViewModel;
         AITabViewModel = aiTabViewModel;
         SubstitutionsEditorViewModel = substitutionsEditorViewModel;
+        StartupPermissionViewModel = startupPermissionViewModel;
+        KeyboardPermissionViewModel = keyboardPermissionViewModel;
+        startupPermissionViewModel.Clicked += (_, granted) => StartupPermissionDialogClosed?.Invoke(this, granted);
+        keyboardPermissionViewModel.Clicked += (_, granted) => KeyboardPermissionDialogClosed?.Invoke(this, granted);
     }
 
     public string Title => $"VoiceHotKey v{_updatesManagement.GetFormattedVersion()}" + (_updatesManagement.IsInstalled() ? "" : " NOT INSTALLED");

@@ -11,10 +11,10 @@ using Microsoft.Extensions.DependencyInjection;
 using NLog;
 using ReactiveUI;
 using VoiceHotKey.Services;
+using VoiceHotKey.Settings;
 using VoiceHotKey.UI.Permissions;
 using VoiceHotKey.Utils;
 using VoiceHotKey.ViewModels;
-using LogLevel = Avalonia.Logging.LogLevel;
 
 namespace VoiceHotKey.Views
 {
@@ -78,7 +78,8 @@ namespace VoiceHotKey.Views
             
             var sp = App.ServiceProvider;
             var ffm = Global.ShouldForceMinimizeWindow();
-            if (ForceClose && !ffm)
+            // Exit from the tray and the PreJIT warm-up end the app, so they always close.
+            if ((ForceClose && !ffm) || e.CloseReason == WindowCloseReason.ApplicationShutdown)
             {
                 return;
             }
@@ -113,10 +114,16 @@ namespace VoiceHotKey.Views
                 App.ServiceProvider = sp;
             }
 
-            var scope = await Task.Run(() => App.ServiceProvider.CreateScope());
-            Closed += (_, _) => scope.Dispose();
-            var mainVm = await Task.Run(() => scope.ServiceProvider.GetRequiredService<MainViewModel>());
-            DataContext = mainVm;
+            // ApplicationViewModel.Show gives the window its scope and view model; only a window
+            // opened another way makes its own here.
+            if (DataContext is not MainViewModel mainVm)
+            {
+                var scope = await Task.Run(() => App.ServiceProvider.CreateScope());
+                Closed += (_, _) => scope.Dispose();
+                mainVm = await Task.Run(() => scope.ServiceProvider.GetRequiredService<MainViewModel>());
+                DataContext = mainVm;
+            }
+            Title = mainVm.Title;
             mainVm.PropertyChanged += MainViewModelOnPropertyChanged;
             OKButton.Command = mainVm.CloseCommand;
 
@@ -138,8 +145,10 @@ namespace VoiceHotKey.Views
                 
                 }
 #endif
-                var openCount = appOptionsManager.System.WindowOpenCount;
-                if (openCount >= 2 && !Global.RunOnStartUp)
+                var openCount = ++appOptionsManager.System.WindowOpenCount;
+                appOptionsManager.Changed();
+                // Asked once: any answer, here or on the Settings tab, sets RunOnStartUp.
+                if (openCount >= 2 && appOptionsManager.System.RunOnStartUp is null)
                 {
                     var dialog = new StartupPermissionView
                     {  DataContext = mainVm.StartupPermissionViewModel, SizeToContent = SizeToContent.Manual };
@@ -152,7 +161,7 @@ namespace VoiceHotKey.Views
                 var appResources = Application.Current;
                 if (appResources != null)
                 {
-                    appResources.RequestedThemeVariant = appOptionsManager.System.Theme.ToThemeVariant();
+                    appResources.RequestedThemeVariant = UIOptions.Instance.AppTheme.ToThemeVariant();
                 }
                 
             }
@@ -172,6 +181,13 @@ namespace VoiceHotKey.Views
             {
                 Global.Microphone.UpdateDevices();
                 Global.Speaker.UpdateDevices();    
+            }
+
+            // The warm-up is done once the window and its view models are up.
+            if (Global.PreJIT)
+            {
+                Global.PreJITReadyEvent.Set();
+                AvaloniaUtils.TryShutdown();
             }
             
         }
@@ -246,11 +262,6 @@ namespace VoiceHotKey.Views
                     Logger.Error(exception, "Failed to refresh user info");
                 }
             }
-        }
-
-        private void Button_OnClick(object? sender, RoutedEventArgs e)
-        {
-            Close();
         }
 
         private TView? GetView<TView>(MainWindowTabs tab, int attempt = 0) where TView : class

@@ -28,6 +28,12 @@ internal class TextProcessingMiddleware : IPipelineMiddleware<PipelineContext>
         {
             initial = context.TranscribedText;
         }
+
+        // An AutoTranscribe chunk too short to transcribe has no text to process.
+        if (string.IsNullOrEmpty(initial))
+        {
+            return next.Invoke(context);
+        }
             
         context.FinalText = _textPreprocessor.Process(initial);
         Logger.Info("Text processed '{from}' => '{to}", initial, context.FinalText);

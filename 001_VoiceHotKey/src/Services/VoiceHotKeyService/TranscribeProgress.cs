@@ -5,7 +5,7 @@ namespace VoiceHotKey.Services.VoiceHotKeyService
     public record UploadProgress(long Total, long Uploaded);
 
 
-    public record TranscribeProgress(TimeSpan? Duration, TimeSpan? Progress, string ProgressText, string Error, string Message)
+    public record TranscribeProgress(TimeSpan? Duration, TimeSpan? Progress, string? ProgressText, string? Error = null, string? Message = null)
     {
         /// <summary>
         /// All fields null; records are immutable, so one shared instance suffices.

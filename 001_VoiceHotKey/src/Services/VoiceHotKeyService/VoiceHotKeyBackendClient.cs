@@ -33,6 +33,15 @@ class VoiceHotKeyBackendClient
     private readonly IUpdatesManagement _updatesManagement;
     private readonly IAppOptionsManager _appOptionsManager;
 
+    /// <summary>
+    /// The API host, without a trailing slash: VOICEHOTKEY_BACKEND_URL when set, otherwise the
+    /// product's own.
+    /// </summary>
+    public static string VoiceHotKeyBackendBaseAddress { get; set; } =
+        Environment.GetEnvironmentVariable("VOICEHOTKEY_BACKEND_URL") is { Length: > 0 } url
+            ? url.TrimEnd('/')
+            : "https://api.speech-backend.example";
+
     public VoiceHotKeyBackendClient(
         IHttpClientFactory httpClientFactory,
         ISystemInformationService systemInformationService,
@@ -94,18 +103,18 @@ class VoiceHotKeyBackendClient
         await _appOptionsManager.AccountOptions.SaveAsync();
     }
 
-    public Task<AuthNonRegisteredResponse> AuthNonRegisteredAsync(CancellationToken cancellationToken)
+    public Task<AuthNonRegisteredResponse> AuthNonRegisteredAsync(CancellationToken cancellationToken = default)
     {
         return AuthNonRegisteredAsync(CreateApiClient(), cancellationToken);
     }
 
-    public async Task<AuthNonRegisteredResponse> AuthNonRegisteredAsync(HttpClient httpClient, CancellationToken cancellationToken)
+    public async Task<AuthNonRegisteredResponse> AuthNonRegisteredAsync(HttpClient httpClient, CancellationToken cancellationToken = default)
     {
         var deviceInfo = _systemInformationService.GetDeviceId();
         var osInfo = _systemInformationService.GetOS();
         var version = GetAppVersionParam();
         var request = new AuthNonRegisteredRequest(deviceInfo, osInfo, version);
-        var url = "https://api.speech-backend.example/auth/non-registered";
+        var url = VoiceHotKeyBackendBaseAddress + "/auth/non-registered";
         url = BuildDefaultQuery(url);
 
         using var response = await httpClient.PostAsJsonAsync(url, request, BackendSourceGenerationContext.Custom.AuthNonRegisteredRequest, cancellationToken);
@@ -123,7 +132,7 @@ class VoiceHotKeyBackendClient
     public async Task<UserResponse> SubmitCodeRequestAsync(Guid uuid, string code, CancellationToken cancellationToken)
     {
         var httpClient = CreateApiClient();
-        var url = "https://api.speech-backend.example/auth/request/code";
+        var url = VoiceHotKeyBackendBaseAddress + "/auth/request/code";
         url = BuildDefaultQuery(url);
 
         using var response = await httpClient.PostAsJsonAsync(url, new SubmitCodeRequest(uuid, code), BackendSourceGenerationContext.Custom.SubmitCodeRequest, cancellationToken);
@@ -151,7 +160,7 @@ class VoiceHotKeyBackendClient
                 // A new client is created on each pass, so it picks up the current token from the
                 // stored account options.
                 var httpClient = CreateApiClient();
-                var url = $"https://api.speech-backend.example/auth/request/wait?uuid={uuid}";
+                var url = $"{VoiceHotKeyBackendBaseAddress}/auth/request/wait?uuid={uuid}";
                 url = BuildDefaultQuery(url);
 
                 using var response = await httpClient.GetAsync(url, cancellationToken);
@@ -174,7 +183,7 @@ class VoiceHotKeyBackendClient
     public async Task<AuthRequestResponse> AuthRequestAsync(string email, CancellationToken cancellationToken)
     {
         var httpClient = CreateApiClient();
-        var url = QueryHelpers.AddQueryString("https://api.speech-backend.example/auth/request", "email", email.Trim());
+        var url = QueryHelpers.AddQueryString(VoiceHotKeyBackendBaseAddress + "/auth/request", "email", email.Trim());
         url = BuildQuery(url);
         using var response = await httpClient.GetAsync(url, cancellationToken);
         await EnsureIsSuccessAsync("auth request", response, cancellationToken);
@@ -191,7 +200,7 @@ class VoiceHotKeyBackendClient
         // The flag is cleared before the request is sent. A failed call therefore still stops the
         // next completion or transcription from refreshing again.
         Global.RefreshOnFocus = false;
-        var url = BuildQuery("https://api.speech-backend.example/auth/me");
+        var url = BuildQuery(VoiceHotKeyBackendBaseAddress + "/auth/me");
         using var response = await client.GetAsync(url, cancellationToken);
         await EnsureIsSuccessAsync("me", response, cancellationToken);
 
@@ -201,7 +210,7 @@ class VoiceHotKeyBackendClient
         return userResponse;
     }
 
-    public Task<UserResponse> FastMeAsync(CancellationToken cancellationToken)
+    public Task<UserResponse> FastMeAsync(CancellationToken cancellationToken = default)
     {
         var httpClient = CreateNoPolicyClient(); //do not use retries
         return MeAsync(httpClient, cancellationToken);
@@ -225,7 +234,7 @@ class VoiceHotKeyBackendClient
 
     private async Task<AIServersResponse> GetAIServersAsync(HttpClient client, CancellationToken cancellationToken)
     {
-        using var response = await client.GetAsync("https://api.speech-backend.example/ai/servers", cancellationToken);
+        using var response = await client.GetAsync(VoiceHotKeyBackendBaseAddress + "/ai/servers", cancellationToken);
         await EnsureIsSuccessAsync("GetAIServers", response, cancellationToken);
 
         var serverUserResponse = await response.Content.ReadFromJsonAsync(BackendSourceGenerationContext.Custom.AIServersResponse,
@@ -246,7 +255,7 @@ class VoiceHotKeyBackendClient
 
     private async Task<BalancersResponse> GetBalancersAsync(HttpClient client, CancellationToken cancellationToken)
     {
-        using var response = await client.GetAsync("https://api.speech-backend.example/balancers", cancellationToken);
+        using var response = await client.GetAsync(VoiceHotKeyBackendBaseAddress + "/balancers", cancellationToken);
         await EnsureIsSuccessAsync("GetBalancers", response, cancellationToken);
 
         var balancersResponse = await response.Content.ReadFromJsonAsync(BackendSourceGenerationContext.Custom.BalancersResponse,
@@ -976,7 +985,7 @@ class VoiceHotKeyBackendClient
 
     private async Task<AIModelsResponse> GetAIModelsAsync(HttpClient client, CancellationToken cancellationToken)
     {
-        using var response = await client.GetAsync("https://api.speech-backend.example/ai/models", cancellationToken);
+        using var response = await client.GetAsync(VoiceHotKeyBackendBaseAddress + "/ai/models", cancellationToken);
         await EnsureIsSuccessAsync("GetAIModels", response, cancellationToken);
 
         // A null body is turned into empty model and licence lists, so callers never receive null.
@@ -1050,9 +1059,9 @@ class VoiceHotKeyBackendClient
     }
 
     public async Task SetUserConfigAsync<TData>(HttpClient client, UserConfigType type, TData data,
-        JsonTypeInfo<TData> jsonTypeInfo, CancellationToken cancellationToken)
+        JsonTypeInfo<TData> jsonTypeInfo, CancellationToken cancellationToken = default)
     {
-        var urlWithQuery = $"{"https://api.speech-backend.example"}/users/config?type={type.ToApiString()}&app={"win"}";
+        var urlWithQuery = $"{VoiceHotKeyBackendBaseAddress}/users/config?type={type.ToApiString()}&app={"win"}";
 
         var body = JsonSerializer.Serialize(data, jsonTypeInfo);
 
@@ -1065,7 +1074,7 @@ class VoiceHotKeyBackendClient
 
     public async Task<UserConfigResponse?> GetUserConfigAsync(HttpClient client,UserConfigType type, CancellationToken cancellationToken)
     {
-        var urlWithQuery = $"{"https://api.speech-backend.example"}/users/config?type={type.ToApiString()}&app={"win"}";
+        var urlWithQuery = $"{VoiceHotKeyBackendBaseAddress}/users/config?type={type.ToApiString()}&app={"win"}";
 
         using var response = await client.GetAsync(urlWithQuery, cancellationToken);
 
@@ -1239,7 +1248,7 @@ class VoiceHotKeyBackendClient
 
         var client = CreateNoPolicyClient("SendReport");
 
-        var url = "https://api.speech-backend.example/users/report?app=win";
+        var url = VoiceHotKeyBackendBaseAddress + "/users/report?app=win";
         url = BuildDefaultQuery(url);
 
         var form = new MultipartFormDataContent();

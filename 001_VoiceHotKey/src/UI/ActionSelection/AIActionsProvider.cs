@@ -51,30 +51,30 @@ namespace VoiceHotKey.UI.ActionSelection
 
             yield return new IActionDefinition[]
             {
-                new AIDefaultActionDefinition(null, "ask_ai", EmojiUtils.GetEmoji("AI") + Resources.AskAI, isVisible: true),
-                new AIDefaultActionDefinition(null, "add_emoji", EmojiUtils.GetEmoji("AIEmoji") + Resources.AddEmoji, isVisible: true),
-                new AIDefaultActionDefinition(null, "fix_grammar", EmojiUtils.GetEmoji("Pencil") + Resources.FixGrammar, isVisible: true),
-                new AIDefaultActionDefinition(null, "improve_writing", EmojiUtils.GetEmoji("ImproveWriting") + Resources.ImproveWriting, isVisible: true),
-                new LocalActionDefinition(null, LocalActionType.Uppercase, EmojiUtils.GetEmoji("UpperCase") + Resources.Uppercase.ToUpperInvariant(), isVisible: true),
-                new LocalActionDefinition(null, LocalActionType.Lowercase, EmojiUtils.GetEmoji("LowerCase") + Resources.Lowercase.ToLowerInvariant(), isVisible: true),
+                new AIDefaultActionDefinition(null, "ask_ai", EmojiUtils.GetEmoji("AI") + Resources.AskAI, IsVisible: true),
+                new AIDefaultActionDefinition(null, "add_emoji", EmojiUtils.GetEmoji("AIEmoji") + Resources.AddEmoji, IsVisible: true),
+                new AIDefaultActionDefinition(null, "fix_grammar", EmojiUtils.GetEmoji("Pencil") + Resources.FixGrammar, IsVisible: true),
+                new AIDefaultActionDefinition(null, "improve_writing", EmojiUtils.GetEmoji("ImproveWriting") + Resources.ImproveWriting, IsVisible: true),
+                new LocalActionDefinition(null, LocalActionType.Uppercase, EmojiUtils.GetEmoji("UpperCase") + Resources.Uppercase.ToUpperInvariant(), IsVisible: true),
+                new LocalActionDefinition(null, LocalActionType.Lowercase, EmojiUtils.GetEmoji("LowerCase") + Resources.Lowercase.ToLowerInvariant(), IsVisible: true),
             };
 
             yield return new IActionDefinition[]
             {
-                new AIDefaultActionDefinition(Resources.Tone, "tone", EmojiUtils.GetEmoji("ToneProfessional") + Resources.ToneProfessional, param: "professional", isVisible: true),
-                new AIDefaultActionDefinition(Resources.Tone, "tone", EmojiUtils.GetEmoji("ToneFormal") + Resources.ToneFormal, param: "formal", isVisible: true),
-                new AIDefaultActionDefinition(Resources.Tone, "tone", EmojiUtils.GetEmoji("ToneFun") + Resources.ToneFun, param: "fun", isVisible: true),
-                new AIDefaultActionDefinition(Resources.Tone, "tone", EmojiUtils.GetEmoji("ToneFlirt") + Resources.ToneFlirt, param: "flirt", isVisible: true),
-                new AIDefaultActionDefinition(Resources.Tone, "tone", EmojiUtils.GetEmoji("TonePositive") + Resources.TonePositive, param: "positive", isVisible: true),
-                new AIDefaultActionDefinition(Resources.Tone, "tone", EmojiUtils.GetEmoji("ToneNegative") + Resources.ToneNegative, param: "negative", isVisible: false),
-                new AIDefaultActionDefinition(Resources.Tone, "tone", EmojiUtils.GetEmoji("ToneNeutral") + Resources.ToneNeutral, param: "neutral", isVisible: false),
+                new AIDefaultActionDefinition(Resources.Tone, "tone", EmojiUtils.GetEmoji("ToneProfessional") + Resources.ToneProfessional, Param: "professional", IsVisible: true),
+                new AIDefaultActionDefinition(Resources.Tone, "tone", EmojiUtils.GetEmoji("ToneFormal") + Resources.ToneFormal, Param: "formal", IsVisible: true),
+                new AIDefaultActionDefinition(Resources.Tone, "tone", EmojiUtils.GetEmoji("ToneFun") + Resources.ToneFun, Param: "fun", IsVisible: true),
+                new AIDefaultActionDefinition(Resources.Tone, "tone", EmojiUtils.GetEmoji("ToneFlirt") + Resources.ToneFlirt, Param: "flirt", IsVisible: true),
+                new AIDefaultActionDefinition(Resources.Tone, "tone", EmojiUtils.GetEmoji("TonePositive") + Resources.TonePositive, Param: "positive", IsVisible: true),
+                new AIDefaultActionDefinition(Resources.Tone, "tone", EmojiUtils.GetEmoji("ToneNegative") + Resources.ToneNegative, Param: "negative", IsVisible: false),
+                new AIDefaultActionDefinition(Resources.Tone, "tone", EmojiUtils.GetEmoji("ToneNeutral") + Resources.ToneNeutral, Param: "neutral", IsVisible: false),
             };
 
             if (languages.Length != 0)
             {
                 // Every language shares id "translate" and is told apart by param, so each
                 // resolves to "translate_<language>".
-                yield return languages.Select(x => new AIDefaultActionDefinition(Resources.TranslateTo, "translate", LanguagesProvider.GetLocalizedFullName(x), param: x, isVisible: true)).OfType<IActionDefinition>().ToArray();
+                yield return languages.Select(x => new AIDefaultActionDefinition(Resources.TranslateTo, "translate", LanguagesProvider.GetLocalizedFullName(x), Param: x, IsVisible: true)).OfType<IActionDefinition>().ToArray();
             }
         }
     }

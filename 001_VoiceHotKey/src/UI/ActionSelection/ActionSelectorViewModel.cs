@@ -270,9 +270,10 @@ namespace VoiceHotKey.UI.ActionSelection
                 },
                 er =>
                 {
+                    IsBusy = false;
+                    IsActivated = false;
 
-                    // On failure the error message replaces the text without a history push;
-                    // IsBusy and IsActivated are not reset on this path.
+                    // On failure the error message replaces the text without a history push.
                     Dispatcher.UIThread.Invoke(() =>
                     {
                         Error = er;

@@ -11,7 +11,6 @@ using VoiceHotKey.Pipelines;
 using VoiceHotKey.Services;
 using VoiceHotKey.Services.VoiceHotKeyService;
 using VoiceHotKey.Settings;
-using VoiceHotKey.Utils.Runtime;
 
 namespace VoiceHotKey.UI.Files;
 
@@ -61,7 +60,7 @@ internal sealed class FilesViewModel : ReactiveValidationObject
 			SetUserCancelAction(null);
 			cancelAction?.Invoke();
 		},
-		this.WhenAnyValue(x => x.CanCancel, x => x));
+		this.WhenAnyValue(x => x.CanCancel));
 
 		RecordingCommand = ReactiveCommand.Create(() =>
 		{
@@ -223,7 +222,7 @@ internal sealed class FilesViewModel : ReactiveValidationObject
 
 			ctx.TranscribeOptions = new TranscribeRequestOptions(
 				Diarization: IsDiarization,
-				StreamResults: true
+				IsFile: true
 			);
 
 			ctx.TranscribeProgress = _transcribeProgress;
@@ -407,7 +406,7 @@ internal sealed class FilesViewModel : ReactiveValidationObject
 
 		ctx.TranscribeOptions = new TranscribeRequestOptions(
 			Diarization: IsDiarization,
-			StreamResults: true
+			IsFile: true
 		);
 
 		ctx.TranscribeProgress = _transcribeProgress;

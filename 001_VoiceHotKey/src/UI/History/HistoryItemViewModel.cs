@@ -9,7 +9,7 @@ namespace VoiceHotKey.UI.History;
 /// <summary>
 /// HistoryItemViewModel
 /// </summary>
-public sealed class HistoryItemViewModel: ReactiveObject
+internal sealed class HistoryItemViewModel: ReactiveObject
 {
     private readonly IAudioFactory _audioFactory;
     private readonly NotificationService _notificationService;

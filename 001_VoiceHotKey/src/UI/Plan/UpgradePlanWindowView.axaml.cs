@@ -11,7 +11,7 @@ namespace VoiceHotKey.UI.Plan
 		{
 			InitializeComponent();
 
-			ButtonText.Text = Resources.UpgradeTariffPlan.ToUpperInvariant();
+			ButtonText.Text = Lang.Resources.UpgradeTariffPlan.ToUpperInvariant();
 		}
 
 		private void InputElement_OnKeyDown(object? sender, KeyEventArgs e)

@@ -2,7 +2,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using DynamicData;
 using VoiceHotKey.Lang;
-using VoiceHotKey.Lang.Extensions;
 using VoiceHotKey.Services;
 using VoiceHotKey.UI.Settings.Fragments;
 using VoiceHotKey.UI.Settings.Fragments.HotKeysEditor;

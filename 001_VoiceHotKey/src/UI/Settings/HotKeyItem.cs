@@ -11,6 +11,7 @@ using VoiceHotKey.Platforms.Mouse;
 using VoiceHotKey.Settings;
 using VoiceHotKey.UI.ActionSelection;
 using VoiceHotKey.UI.Settings.Fragments;
+using VoiceHotKey.UI.Settings.Fragments.HotKeysEditor;
 using VoiceHotKey.ViewModels;
 
 namespace VoiceHotKey.UI.Settings;

@@ -9,7 +9,7 @@ namespace VoiceHotKey.UI.ActionSelection.Definitions;
 /// <param name="Param">仅翻译动作拥有, 是目标语言代码. 默认翻译动作 id 为 translate, 若传入目标语言代码, 则 id 为 translate_目标语言代码</param>
 /// <param name="IsVisible">是否在菜单中显示</param>
 internal record AIDefaultActionDefinition
-    (string Header, string Id, string Name, string Param, bool IsVisible)
+    (string Header, string Id, string Name, string? Param = null, bool IsVisible = true)
     : IActionDefinition
 {
     public string ResolveId()

@@ -25,6 +25,7 @@ internal partial class SelectMicrophoneDialogView : ReactiveWindow<SelectMicroph
     private Task CloseDialogAsync(IInteractionContext<MicrophoneViewModel, bool> interaction)
     {
         // The interaction's microphone becomes the window's dialog result.
+        interaction.SetOutput(true);
         Close(interaction.Input);
         return Task.CompletedTask;
     }

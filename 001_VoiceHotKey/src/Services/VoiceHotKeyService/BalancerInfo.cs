@@ -5,11 +5,9 @@ using Microsoft.Extensions.DependencyInjection;
 using NLog;
 using ReactiveUI;
 using System.Reactive;
-using WelviFen.Api;
-using WelviFen.Controls;
-using WelviFen.Settings;
+using VoiceHotKey.Settings;
 
-namespace WelviFen.Services.WelviFenService
+namespace VoiceHotKey.Services.VoiceHotKeyService
 {
     /// <summary>
     /// Same blacklist model as AIServerInfo: any set timestamp means blacklisted.

@@ -1,10 +1,9 @@
 using System.Linq;
 using Avalonia.Threading;
 using NLog;
-using WelviFen.Api;
-using WelviFen.Settings;
+using VoiceHotKey.Settings;
 
-namespace WelviFen.Services.WelviFenService
+namespace VoiceHotKey.Services.VoiceHotKeyService
 {
     /// <summary>
     /// Wraps a server DTO with blacklist state; a server counts as blacklisted whenever a timestamp
@@ -36,7 +35,7 @@ namespace WelviFen.Services.WelviFenService
     {
         private static readonly NLog.Logger Logger = NLog.LogManager.GetCurrentClassLogger();
 
-        private readonly WelviFenBackendClient _client;
+        private readonly VoiceHotKeyBackendClient _client;
         private readonly IAppOptionsManager _appOptionsManager;
         private DateTime _lastRefreshedAt = DateTime.MinValue;
         private AIServerInfo[] _servers = Array.Empty<AIServerInfo>();
@@ -44,14 +43,14 @@ namespace WelviFen.Services.WelviFenService
         /// Used only when both the backend response and the current list are empty, so callers
         /// still get a server to try.
         /// </summary>
-        private readonly AIServerDto[] _fallbackServers = new[] { new AIServerDto("api", Guid.Parse("a586b0e9-2c65-4343-902a-ee6cc718559a"), "https://ai.backend.example") };
+        private readonly AIServerDto[] _fallbackServers = new[] { new AIServerDto("api", Guid.Parse("a586b0e9-2c65-4343-902a-ee6cc718559a"), VoiceHotKeyBackendClient.VoiceHotKeyBackendBaseAddress) };
 
         /// <summary>
         /// Starts completed so the first refresh call is allowed to start a new task.
         /// </summary>
         private Task _refreshingTask = Task.CompletedTask;
 
-        public AIServersManager(WelviFenBackendClient client, IAppOptionsManager appOptionsManager)
+        public AIServersManager(VoiceHotKeyBackendClient client, IAppOptionsManager appOptionsManager)
         {
             _client = client;
             _appOptionsManager = appOptionsManager;
@@ -135,7 +134,7 @@ namespace WelviFen.Services.WelviFenService
 
         private async Task RefreshInternalAsync(bool fast = false)
         {
-            Logger.Info($"Refreshing AI servers at {WelviFenBackendClient.WelviFenBackendBaseAddress}");
+            Logger.Info($"Refreshing AI servers at {VoiceHotKeyBackendClient.VoiceHotKeyBackendBaseAddress}");
 
             // Starts empty so a failed request falls through to the old list or the fallback
             // below.

@@ -1,0 +1,12 @@
+namespace VoiceHotKey.Pipelines;
+
+internal enum PipelineContextStatus
+{
+    Idle,
+    Recording,
+    Transcribing,
+    AI,
+    Completed,
+    Cancelled,
+    Error
+}

@@ -1,0 +1,7 @@
+namespace VoiceHotKey.Platforms.Mouse;
+
+public enum MouseButtonStates
+{
+    Down,
+    Up
+}

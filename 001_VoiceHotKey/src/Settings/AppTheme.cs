@@ -1,0 +1,8 @@
+namespace VoiceHotKey.Settings;
+
+public enum AppTheme
+{
+    System,
+    Dark,
+    Light
+}

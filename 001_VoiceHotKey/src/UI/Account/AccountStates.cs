@@ -1,0 +1,8 @@
+namespace VoiceHotKey.UI.Account;
+
+public enum AccountStates
+{
+    Unauthorized,
+    SubmitAuthRequest,
+    Authorized
+}

@@ -1,0 +1,54 @@
+using Xunit;
+using Avalonia.Controls;
+using Avalonia.Headless.XUnit;
+using Microsoft.Extensions.DependencyInjection;
+using VoiceHotKey.UI.Files;
+using VoiceHotKey.ViewModels;
+
+namespace VoiceHotKey.Tests;
+
+public class FilesTabTests
+{
+    [AvaloniaFact]
+    public async Task WavFileShowsProgressAndFinalText()
+    {
+        await using var backend = await BackendStandIn.StartAsync();
+        using var services = TestServices.Build();
+        using var scope = services.CreateScope();
+        var viewModel = scope.ServiceProvider.GetRequiredService<MainViewModel>().FilesViewModel;
+        var view = new FilesView { DataContext = viewModel };
+        new Window { Content = view }.Show();
+        var stages = new List<string>();
+        viewModel.PropertyChanged += (_, e) =>
+        {
+            if (e.PropertyName == nameof(FilesViewModel.ProgressStage) && viewModel.ProgressStage != "")
+            {
+                stages.Add(viewModel.ProgressStage);
+            }
+        };
+
+        viewModel.FilePath = TabTestHelpers.WriteWav();
+
+        Assert.True(viewModel.IsBusy);
+        await TabTestHelpers.WaitUntilAsync(() => !viewModel.IsBusy);
+        Assert.Null(viewModel.ErrorText);
+        Assert.Contains(Lang.Resources.TranscribingProgressStage, stages);
+        Assert.False(string.IsNullOrWhiteSpace(viewModel.FinalText));
+        Assert.Equal(viewModel.FinalText, view.FinalTextBox.Text);
+    }
+
+    [AvaloniaFact]
+    public async Task MissingFileIsRefusedWithoutTranscribing()
+    {
+        using var services = TestServices.Build();
+        using var scope = services.CreateScope();
+        var viewModel = scope.ServiceProvider.GetRequiredService<MainViewModel>().FilesViewModel;
+
+        viewModel.FilePath = "/nonexistent/recording.wav";
+
+        Assert.False(viewModel.IsBusy);
+        Assert.Contains(Lang.Resources.FileNotExistsOrCantBeAccessed,
+            viewModel.GetErrors(nameof(FilesViewModel.FilePath)).Cast<object>().Select(x => x.ToString()));
+        await Task.CompletedTask;
+    }
+}
