@@ -14,7 +14,7 @@ public class Pathes
 
     public string HistoryDir => Path.Combine(AppDataRoot(), "history");
 
-    public string DefaultRecordingsDir => Path.Combine(AppDataRoot(), "recordings");
+    public string DefaultRecordingsDir => Directory.CreateDirectory(Path.Combine(AppDataRoot(), "recordings")).FullName;
 
     /// <summary>
     /// The folder the user chose for recordings, or the default one when that can't be used.
@@ -59,6 +59,7 @@ public class Pathes
 
     private static string AppDataRoot()
     {
-        return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "VoiceHotKey");
+        return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData,
+            Environment.SpecialFolderOption.Create), "VoiceHotKey");
     }
 }

@@ -1,5 +1,6 @@
 using System.Globalization;
 using VoiceHotKey.Platforms;
+using VoiceHotKey.Services;
 
 namespace VoiceHotKey.Settings;
 
@@ -19,7 +20,7 @@ public class AppOptions
     internal static string[] GetDefaultLanguages(IPlatform platform)
     {
         return new[] { CultureInfo.CurrentUICulture.TwoLetterISOLanguageName, "en" }
-            .Where(x => x.Length == 2)
+            .Where(x => LanguagesProvider.TranscribeLanguages.Any(l => l.Key == x))
             .Distinct()
             .ToArray();
     }

@@ -93,7 +93,10 @@ public class HistoryService
         lock (_lock)
         {
             _items = [];
-            File.Delete(_filePath);
+            if (File.Exists(_filePath))
+            {
+                File.Delete(_filePath);
+            }
         }
     }
 

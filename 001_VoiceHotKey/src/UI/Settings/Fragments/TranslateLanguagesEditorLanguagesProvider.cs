@@ -35,6 +35,7 @@ internal class TranslateLanguagesEditorLanguagesProvider : ILanguagesEditorLangu
             else
             {
                 _appOptionsManager.Transcribe.Languages = AppOptions.GetDefaultLanguages(_platform);
+                aiOptions.TranslateLanguages = _appOptionsManager.Transcribe.Languages.ToArray();
             }
         }
 
