@@ -1,6 +1,10 @@
 using System.Collections.Concurrent;
+using Avalonia;
+using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
+using Avalonia.Interactivity;
+using Avalonia.Threading;
 using Microsoft.Extensions.DependencyInjection;
 using VoiceHotKey.Activation;
 using VoiceHotKey.Desktop.Platforms;
@@ -9,9 +13,15 @@ using VoiceHotKey.Desktop.Platforms.Keyboard;
 using VoiceHotKey.Platforms.Keyboard;
 using VoiceHotKey.Services.History;
 using VoiceHotKey.Settings;
+using VoiceHotKey.UI;
+using VoiceHotKey.UI.Notifications;
+using VoiceHotKey.UI.Plan;
+using VoiceHotKey.ViewModels;
+using VoiceHotKey.Views;
 using Xunit;
 using Actions = VoiceHotKey.Settings.HotKeyRecord.Actions;
 using HoldOptions = VoiceHotKey.Settings.HotKeyRecord.HoldOptions;
+using Resources = VoiceHotKey.Lang.Resources;
 
 namespace VoiceHotKey.Tests;
 
@@ -140,6 +150,73 @@ public class PipelineTests
         Assert.Empty(app.Saved);
     }
 
+    [AvaloniaFact]
+    public async Task CopyAI_TakesTheSelectionButWithoutALicenceOnlyOffersTheUpgrade()
+    {
+        await using var app = await Dictation.StartAsync(MicrophoneFile((3, true)), HotKey(Key.RightCtrl, Actions.CopyAI, HoldOptions.Press));
+        var notices = new List<NotificationWindow>();
+        var upgrades = new List<UpgradePlanWindowView>();
+        using var watchNotices = Opened(notices);
+        using var watchUpgrades = Opened(upgrades);
+
+        await GlobalDependencies.Clipboard.ClearAsync();
+        await app.HoldAsync("RightCtrl", 0);
+        await WaitUntilAsync(() => notices.Count > 0);
+        await app.IdleAsync();
+        Assert.Equal(Resources.ClipboardEmptyAndNothingHighlighted, notices[0].MessageTextBlock.Text);
+        Assert.Empty(upgrades);
+
+        await GlobalDependencies.Clipboard.SetTextAsync("the selected words");
+        await app.HoldAsync("RightCtrl", 0);
+        await WaitUntilAsync(() => upgrades.Count > 0);
+        await app.IdleAsync();
+        Assert.Equal(Resources.YourPlanDoesntSupportAI, upgrades[0].ViewModel!.ErrorMessage);
+        Assert.Empty(app.Pasted);
+        upgrades[0].Close();
+    }
+
+    [AvaloniaFact]
+    public async Task ShowHistory_OpensTheMainWindowOnTheHistoryTab()
+    {
+        await using var app = await Dictation.StartAsync(MicrophoneFile((3, true)), HotKey(Key.RightCtrl, Actions.ShowHistory, HoldOptions.Press));
+        app.Options.System.RunOnStartUp ??= false;
+        var windows = new List<MainWindow>();
+        using var watch = Opened(windows);
+
+        await app.HoldAsync("RightCtrl", 0);
+        await WaitUntilAsync(() => windows.Count > 0 && windows[0].AppView.IsVisible);
+
+        Assert.Equal((int)MainWindowTabs.History, windows[0].MainView.TabControl.SelectedIndex);
+        windows[0].ForceClose = true;
+        windows[0].Close();
+    }
+
+    [AvaloniaFact]
+    public async Task CancelInTheStatusOverlayDuringTranscription_PastesAndSavesNothing()
+    {
+        await using var app = await Dictation.StartAsync(MicrophoneFile((3, true)), HotKey(Key.RightCtrl, Actions.Transcribe, HoldOptions.Hold));
+        var cancelled = false;
+        // The user clicks the overlay's Cancel as soon as it shows the transcription.
+        using var watch = StatusWindow.StatusProperty.Changed.AddClassHandler<StatusWindow, Status>((window, e) =>
+        {
+            if (e.NewValue.Value == Status.Transcribe)
+                Dispatcher.UIThread.Post(() =>
+                {
+                    if (!window.CancelButton.IsVisible) return;
+                    cancelled = true;
+                    window.CancelButton.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+                }, DispatcherPriority.Send);
+        });
+
+        await app.HoldAsync("RightCtrl", 800);
+        await app.IdleAsync();
+        await Task.Delay(1000);
+
+        Assert.True(cancelled);
+        Assert.Empty(app.Pasted);
+        Assert.Empty(app.Saved);
+    }
+
     private static HotKeyRecord HotKey(Key key, string action, string holdOption) =>
         new([], [key]) { Action = action, HoldOption = holdOption };
 
@@ -158,6 +235,9 @@ public class PipelineTests
         return path;
     }
 
+    private static IDisposable Opened<T>(List<T> windows) where T : Window =>
+        Window.WindowOpenedEvent.AddClassHandler(typeof(T), (sender, _) => windows.Add((T)sender!));
+
     private static async Task WaitUntilAsync(Func<bool> condition, int timeoutMs = 30000)
     {
         for (var waited = 0; !condition(); waited += 50)
@@ -175,6 +255,7 @@ public class PipelineTests
     {
         private BackendStandIn _backend = null!;
         private ServiceProvider _services = null!;
+        private IServiceProvider? _appServices;
         public IAppOptionsManager Options { get; private set; } = null!;
         public GlobalKeyboardHook Keyboard { get; private set; } = null!;
         public ActivationMonitor Monitor { get; private set; } = null!;
@@ -187,6 +268,8 @@ public class PipelineTests
             var app = new Dictation { _backend = await BackendStandIn.StartAsync() };
             Environment.SetEnvironmentVariable(Microphone.EnvironmentVariable, microphone);
             app._services = TestServices.Build();
+            // The program's windows take their view models from App.ServiceProvider: the same services.
+            (app._appServices, App.ServiceProvider) = (App.ServiceProvider, app._services);
             app.Options = app._services.GetRequiredService<IAppOptionsManager>();
             app.Options.HotKeys.Load().Items = hotKeys.ToList();
             app.Options.Recording.DelayBeforeStop = 0;
@@ -234,6 +317,7 @@ public class PipelineTests
 
         public async ValueTask DisposeAsync()
         {
+            App.ServiceProvider = _appServices;
             await _services.DisposeAsync();
             Environment.SetEnvironmentVariable(Microphone.EnvironmentVariable, null);
             await _backend.DisposeAsync();

@@ -23,7 +23,7 @@ namespace VoiceHotKey.Tests;
 /// <summary>
 /// The program's start, its main window and the Main and Settings tabs, driven through their views.
 /// </summary>
-public class UITests
+public partial class UITests
 {
     [AvaloniaFact]
     public async Task Start_opens_the_main_window_with_its_seven_tabs()

@@ -68,10 +68,10 @@ namespace VoiceHotKey.Services.VoiceHotKeyService
             if (_refreshingTask.IsCompleted)
             {
                 _refreshingTask = RefreshInternalAsync(fast: true);
-                return _refreshingTask;
             }
 
-            return Task.CompletedTask;
+            // A caller with no balancer yet waits for the refresh that is already running.
+            return _refreshingTask;
         }
 
         public Task RefreshAsync()
