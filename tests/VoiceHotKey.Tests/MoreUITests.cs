@@ -114,9 +114,11 @@ public partial class UITests
         try
         {
             await using var program = await RunningProgram.StartAsync();
-            program.ViewModel.SelectedTabIndex = (int)MainWindowTabs.Settings;
-            await WaitUntilAsync(() => program.Window.GetVisualDescendants().OfType<SettingsTabView>().Any());
-            var button = program.Window.GetVisualDescendants().OfType<Button>().Single(x => x.Name == "SelectMicrophoneButton");
+            // This window only: another one opening meanwhile becomes program.Window.
+            var window = program.Window;
+            ((MainViewModel)window.DataContext!).SelectedTabIndex = (int)MainWindowTabs.Settings;
+            await WaitUntilAsync(() => window.GetVisualDescendants().OfType<SettingsTabView>().Any());
+            var button = window.GetVisualDescendants().OfType<Button>().Single(x => x.Name == "SelectMicrophoneButton");
 
             button.Command!.Execute(null);
             await WaitUntilAsync(() => dialogs.Count == 1);

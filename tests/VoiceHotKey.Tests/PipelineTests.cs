@@ -139,12 +139,16 @@ public class PipelineTests
     public async Task RecordingShorterThanTheDurationThreshold_IsDropped()
     {
         await using var app = await Dictation.StartAsync(MicrophoneFile((3, true)), HotKey(Key.RightCtrl, Actions.Transcribe, HoldOptions.Hold));
+        // Above the time a press and its release take to record on a loaded machine; in memory only.
+        var threshold = app.Options.Transcribe.DurationThreshold;
+        app.Options.Transcribe.DurationThreshold = 2500;
 
         app.Keyboard.Input("key down RightCtrl");
         await WaitUntilAsync(() => app.Monitor.IsDisabled());
         app.Keyboard.Input("key up RightCtrl");
         await app.IdleAsync();
         await Task.Delay(1000);
+        app.Options.Transcribe.DurationThreshold = threshold;
 
         Assert.Empty(app.Pasted);
         Assert.Empty(app.Saved);

@@ -100,8 +100,13 @@ public partial class UITests
     {
         await using var program = await RunningProgram.StartAsync();
         var editor = program.Window.GetVisualDescendants().OfType<HotKeysEditorView>().Single();
-        await WaitUntilAsync(() => editor.ViewModel!.Items.Count > 0 && !editor.ViewModel.IsBusy);
-        var blank = editor.GetVisualDescendants().OfType<TextBox>().Last(x => x.Classes.Contains("HotKeyCapture"));
+        // The rows' boxes come with the layout pass after the rows: wait for a box for every row.
+        var boxes = () => editor.GetVisualDescendants().OfType<TextBox>().Where(x => x.Classes.Contains("HotKeyCapture")).ToList();
+        await WaitUntilAsync(() => editor.ViewModel!.Items.Count > 0 && !editor.ViewModel.IsBusy && boxes().Count == editor.ViewModel.Items.Count);
+        var blank = boxes().Last();
+        // The window focuses the e-mail box a moment after it opens: capture after that, as a user clicks after it.
+        var account = program.Window.MainView.AccountView;
+        await WaitUntilAsync(() => account.EmailTextBox.IsFocused || !account.RegisterContainer.IsVisible);
 
         blank.Focus();
         Assert.True(App.ServiceProvider!.GetRequiredService<ActivationMonitor>().IsDisabled());
