@@ -5,7 +5,7 @@ using VoiceHotKey.Settings;
 namespace VoiceHotKey;
 
 /// <summary>
-/// Applies the user's substitutions, in their order, to a dictated text.
+/// Applies the user's substitutions, in their order and without regard to case, to a dictated text.
 /// </summary>
 internal class TextPreprocessor
 {
@@ -31,7 +31,7 @@ internal class TextPreprocessor
             {
                 try
                 {
-                    text = new ReplacePattern(pair.Replace ?? string.Empty).Apply(new Regex(regex), text);
+                    text = new ReplacePattern(pair.Replace ?? string.Empty).Apply(new Regex(regex, RegexOptions.IgnoreCase), text);
                 }
                 catch (ArgumentException e)
                 {
@@ -40,7 +40,7 @@ internal class TextPreprocessor
             }
             else
             {
-                text = text.Replace(pair.Match, pair.Replace ?? string.Empty);
+                text = text.Replace(pair.Match, pair.Replace ?? string.Empty, StringComparison.OrdinalIgnoreCase);
             }
         }
 
