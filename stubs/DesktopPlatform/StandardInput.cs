@@ -1,6 +1,7 @@
 // Stand-in for the system's input devices: the Windows program's hooks see the real keyboard and
 // mouse (SetWindowsHookEx); here the keys and buttons come as lines on the program's standard input,
-// for example "key down RightCtrl", "key up RightCtrl", "mouse down Middle", "mouse up Middle".
+// for example "key down RightCtrl", "key up RightCtrl", "mouse down Middle", "mouse up Middle", and
+// "select <text>", the stand-in foreground window's selected text.
 using System;
 using System.Threading;
 
@@ -9,7 +10,7 @@ namespace VoiceHotKey.Desktop.Platforms;
 /// <summary>
 /// Reads standard input on a background thread, once started by a hook, and hands each line to
 /// the hooks (GlobalKeyboardHook.Input, GlobalMouseHook.Input), which raise their events on the UI
-/// thread in the order the lines came.
+/// thread in the order the lines came, and to the platform (WindowsPlatform's selection).
 /// </summary>
 public static class StandardInput
 {
