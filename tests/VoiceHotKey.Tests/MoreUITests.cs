@@ -123,7 +123,7 @@ public partial class UITests
             button.Command!.Execute(null);
             await WaitUntilAsync(() => dialogs.Count == 1);
             RadioButton? choice = null;
-            await WaitUntilAsync(() => (choice = dialogs[0].GetVisualDescendants().OfType<RadioButton>()
+            await WaitUntilAsync(() => dialogs[0].IsLoaded && (choice = dialogs[0].GetVisualDescendants().OfType<RadioButton>()
                 .SingleOrDefault(x => program.VisibleTexts(x).Contains(name))) != null);
             choice!.Command!.Execute(choice.CommandParameter);
 
