@@ -71,7 +71,7 @@ class Program
             {
                 return;
             }
-            File.Create(".kill-update");
+            File.Create(".kill-update").Dispose();
         }
         catch
         {
