@@ -128,7 +128,7 @@ public class ReplacePattern
 
         // With no escape found, Type is left at its default and Apply does a plain Regex.Replace
         // with the whole text.
-        if (_tokens.Count == 0)
+        if (_tokens.Count == 0 && startIndex == 0)
             return;
         
         this.Type = PatternType.Pattern;
@@ -172,37 +172,32 @@ public class ReplacePattern
             return matchRegex.Replace(text, _replaceText);
         } 
 
-        // Groups are taken from the first match only, so every match is replaced by the text built
-        // from that one match.
-        var match = matchRegex.Match(text);
-        if (match.Success == false)
-            return text;
-        
-        var sb=new StringBuilder();
-        foreach (var token in _tokens)
+        // Each match is replaced by the text built from its own groups, and that text is inserted
+        // as it is, so a "$" in it stays a "$".
+        return matchRegex.Replace(text, match =>
         {
-            switch (token.Type)
+            var sb=new StringBuilder();
+            foreach (var token in _tokens)
             {
-                case PatternTokenType.Text:
-                    sb.Append(ReplacePatternToken.ToProperCase(token.Text, token.Case));
-                    break;
-                case PatternTokenType.Group:
-                    // A group number past the pattern's group count adds nothing rather than
-                    // throwing.
-                    var group = match.Groups.Count > token.Group ? match.Groups[token.Group] : null;
-                    if(group != null)
-                        sb.Append(ReplacePatternToken.ToProperCase(group.Value, token.Case));
-                    break;
-                default:
-                    break;
+                switch (token.Type)
+                {
+                    case PatternTokenType.Text:
+                        sb.Append(ReplacePatternToken.ToProperCase(token.Text, token.Case));
+                        break;
+                    case PatternTokenType.Group:
+                        // A group number past the pattern's group count adds nothing rather than
+                        // throwing.
+                        var group = match.Groups.Count > token.Group ? match.Groups[token.Group] : null;
+                        if(group != null)
+                            sb.Append(ReplacePatternToken.ToProperCase(group.Value, token.Case));
+                        break;
+                    default:
+                        break;
+                }
             }
-        }
 
-        
-        var result = sb.ToString();
-        // The built text goes through Replace as a replacement pattern, so any "$" it holds is
-        // read as a substitution.
-        return matchRegex.Replace(text, result);
+            return sb.ToString();
+        });
 
     }
 }

@@ -14,7 +14,7 @@ class StartupManagement
     public static void SetStartup(bool runOnStartup)
     {
 
-        var rkApp = Registry.CurrentUser.OpenSubKey(
+        using var rkApp = Registry.CurrentUser.OpenSubKey(
             "Software\\Microsoft\\Windows\\CurrentVersion\\Run", true);
 
         if (rkApp == null)

@@ -66,6 +66,8 @@ public class ActionSelectorTests
             await TabTestHelpers.WaitUntilAsync(() => viewModel.Error != null);
             Assert.False(viewModel.IsBusy);
             Assert.False(closed);
+            viewModel.Undo();
+            Assert.Equal("good morning", viewModel.FinalText);
         }
         finally
         {

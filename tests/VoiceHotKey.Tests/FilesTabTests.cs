@@ -49,6 +49,17 @@ public class FilesTabTests
         Assert.False(viewModel.IsBusy);
         Assert.Contains(Lang.Resources.FileNotExistsOrCantBeAccessed,
             viewModel.GetErrors(nameof(FilesViewModel.FilePath)).Cast<object>().Select(x => x.ToString()));
+
+        // A second unsupported file is refused as the first was.
+        foreach (var name in new[] { "notes.txt", "notes.doc" })
+        {
+            var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + name);
+            await File.WriteAllTextAsync(path, "not audio");
+            viewModel.FilePath = path;
+
+            Assert.False(viewModel.IsBusy);
+            Assert.False(viewModel.ValidationContext.IsValid);
+        }
         await Task.CompletedTask;
     }
 }

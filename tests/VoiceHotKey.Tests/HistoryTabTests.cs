@@ -40,6 +40,10 @@ public class HistoryTabTests
         Assert.Equal(count, viewModel.Items.Count);
         await ClearAnsweringAsync(viewModel, "YesButton", () => viewModel.Items.Count == 0);
         Assert.True(viewModel.IsEmpty);
+
+        path = await TranscribeAsync(services);
+        await TabTestHelpers.WaitUntilAsync(() => viewModel.Items.Any(x => x.HistoryItem.FilePath == path));
+        Assert.False(viewModel.IsEmpty);
     }
 
     private static async Task<string> TranscribeAsync(IServiceProvider services)

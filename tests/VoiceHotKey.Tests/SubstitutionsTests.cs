@@ -11,6 +11,8 @@ public class SubstitutionsTests
     [InlineData(@"/\d+/", "#", "room 42, floor 3", "room #, floor #")]
     [InlineData(@"/OF (\w+)/", "by", "2 secs of sound", "2 secs by")]
     [InlineData(@"/(\w+)@(\w+)/", @"/\U\1\E at \2/", "mail bob@home", "mail BOB at home")]
+    [InlineData(@"/(\d+)/", @"/<\1>/", "3.26 secs at -6 dB", "<3>.<26> secs at -<6> dB")]
+    [InlineData(@"/(\w+)=(\S+)/", @"/\2 for \1/", "tea=$1", "$1 for tea")]
     [InlineData(@"/([a-z/", "x", "a([a-z/b", "a([a-z/b")]
     public void Substitution_changes_the_text(string match, string replace, string text, string expected)
     {

@@ -281,6 +281,7 @@ class VirtualKeyboard : IVirtualDevice
 		if (_countDown == 0)
 		{
 			Stroke = new ();
+			Stroke.Add(args.Key);
 			_isHotKeyReleased = false;
 		}
 		Interlocked.Increment(ref _countDown);

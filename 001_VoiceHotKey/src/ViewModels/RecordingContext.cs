@@ -79,12 +79,13 @@ class RecordingContext
         if (!Directory.Exists(directory))
             Directory.CreateDirectory(directory);
 
-        // The name is built from the one captured time, so if the file already exists every pass
-        // yields the same name and the loop never ends.
+        // The name is built from the one captured time; while that file already exists, each pass
+        // adds a rising number to it.
         string pathToFile;
+        var attempt = 0;
         do
         {
-            pathToFile = Path.Join(directory, $"rec-{now:HHmmss}.{now.Millisecond}.ogg");
+            pathToFile = Path.Join(directory, $"rec-{now:HHmmss}.{now.Millisecond}{(attempt++ == 0 ? "" : "-" + attempt)}.ogg");
         } while (File.Exists(pathToFile));
 
         _historyItem.FilePath = pathToFile;

@@ -98,6 +98,11 @@ namespace VoiceHotKey.Views
 
                 e.Cancel = true;
                 WindowState = WindowState.Minimized;
+                // The window stays open, so its title follows the view model again.
+                if (DataContext is MainViewModel minimizedViewModel)
+                {
+                    minimizedViewModel.PropertyChanged += MainViewModelOnPropertyChanged;
+                }
             }
             catch
             {

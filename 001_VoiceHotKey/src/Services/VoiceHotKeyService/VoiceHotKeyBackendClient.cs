@@ -660,6 +660,7 @@ class VoiceHotKeyBackendClient
 
             using var response = await client.GetAsync(urlWithQuery, HttpCompletionOption.ResponseHeadersRead, cts.Token)
                 .ConfigureAwait(false);
+            await EnsureIsSuccessAsync("file-transcribe", response, cts.Token);
 
             var reportedProgress = false;
             {

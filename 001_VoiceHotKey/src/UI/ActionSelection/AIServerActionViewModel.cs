@@ -66,12 +66,12 @@ internal class AIServerActionViewModel : ActionViewModel
             .ContinueWith(
                 new Action<Task<CompletionResponse>>(x =>
                 {
-                    // Exception is checked before Result because reading Result on a faulted task
-                    // rethrows. errorCallback gets the AggregateException wrapping the backend
-                    // failure.
-                    if (x.Exception != null)
+                    // Exception and IsCanceled are checked before Result because reading Result on
+                    // a faulted or cancelled task throws. errorCallback gets the AggregateException
+                    // wrapping the backend failure, or a TaskCanceledException.
+                    if (x.Exception != null || x.IsCanceled)
                     {
-                        errorCallback(x.Exception);
+                        errorCallback(x.Exception ?? (Exception)new TaskCanceledException(x));
                         return;
                     }
 

@@ -59,10 +59,11 @@ namespace VoiceHotKey.UI.ActionSelection
             _backendClient.CompleteAsync(_aiServersManager, request, Constants.CompletionTimeout)
                 .ContinueWith(x =>
                 {
-                    if (x.Exception != null)
+                    if (x.Exception != null || x.IsCanceled)
                     {
-                        // The fault arrives as an AggregateException wrapping the real error.
-                        errorCallback.Invoke(x.Exception);
+                        // The fault arrives as an AggregateException wrapping the real error; a
+                        // cancelled request, which has none, as a TaskCanceledException.
+                        errorCallback.Invoke(x.Exception ?? (Exception)new TaskCanceledException(x));
                         return;
                     }
 

@@ -273,10 +273,12 @@ namespace VoiceHotKey.UI.ActionSelection
                     IsBusy = false;
                     IsActivated = false;
 
-                    // On failure the error message replaces the text without a history push.
+                    // On failure the error message replaces the text; the text is pushed first, so
+                    // Undo restores it.
                     Dispatcher.UIThread.Invoke(() =>
                     {
                         Error = er;
+                        _history.Push(FinalText);
                         FinalText = er.Message;
                         if (!inPlace)
                         {

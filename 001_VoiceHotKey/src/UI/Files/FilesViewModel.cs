@@ -162,9 +162,9 @@ internal sealed class FilesViewModel : ReactiveValidationObject
 	{
 		try
 		{
-			// When another rule already fails, this one reports valid, so only one error message
-			// shows for a bad path.
-			if (!ValidationContext.IsValid)
+			// When the file is missing, the existence rule already fails and this one reports
+			// valid, so only one error message shows for a bad path.
+			if (!IsFileExists(path))
 				return true;
 			// Accounts allowed video accept any extension; otherwise the lowercased extension must
 			// be in the audio list.
@@ -210,6 +210,8 @@ internal sealed class FilesViewModel : ReactiveValidationObject
 
 	private void StartRecording()
 	{
+		IDisposable? forceMinimizeWindowToken = null;
+		PipelineContext? ctx = null;
 		try
 		{
 			// Set before the pipeline starts so the command and file inputs change state before
@@ -218,7 +220,7 @@ internal sealed class FilesViewModel : ReactiveValidationObject
 
 			CleanUp();
 
-			var ctx = _pipelinesFactory.RecordingContext();
+			ctx = _pipelinesFactory.RecordingContext();
 
 			ctx.TranscribeOptions = new TranscribeRequestOptions(
 				Diarization: IsDiarization,
@@ -228,7 +230,7 @@ internal sealed class FilesViewModel : ReactiveValidationObject
 			ctx.TranscribeProgress = _transcribeProgress;
 			ctx.UploadProgress = _uploadProgress;
 
-			var forceMinimizeWindowToken = Global.ForceMinimizeWindow();
+			forceMinimizeWindowToken = Global.ForceMinimizeWindow();
 
 			ctx.StatusChanged += PipelineContextOnStatusChanged;
 			_completeRecordingAction = ctx.CompleteRecording;
@@ -273,7 +275,10 @@ internal sealed class FilesViewModel : ReactiveValidationObject
 		catch (Exception ex)
 		{
 			// Only IsRecording is reset here, since IsBusy is not set before the pipeline reports
-			// Transcribing.
+			// Transcribing; the window is no longer force-minimized for this recording.
+			forceMinimizeWindowToken?.Dispose();
+			if (ctx != null)
+				ctx.StatusChanged -= PipelineContextOnStatusChanged;
 			IsRecording = false;
 			_notificationService.Error(ex);
 		}

@@ -114,6 +114,7 @@ internal sealed class HistoryViewModel : ReactiveObject, IActivatableViewModel, 
             {
                 items.Insert(0, new HistoryItemViewModel(e, _audioFactory, _notificationService));
             }
+            IsEmpty = false;
         });
     }
     
@@ -149,12 +150,18 @@ internal sealed class HistoryViewModel : ReactiveObject, IActivatableViewModel, 
     public async Task Transcribe(HistoryItemViewModel item)
     {
         IsBusy = true;
-        // Passing null stops only whatever is currently playing.
-        Stop(null);
-        using var token = Global.ForceMinimizeWindow();
-        using var pipelineContext = _pipelinesFactory.FileContext(item.HistoryItem.FilePath);
-        await _pipelinesFactory.TranscribeFilePipeline().InvokeAsync(pipelineContext);
-        IsBusy = false;
+        try
+        {
+            // Passing null stops only whatever is currently playing.
+            Stop(null);
+            using var token = Global.ForceMinimizeWindow();
+            using var pipelineContext = _pipelinesFactory.FileContext(item.HistoryItem.FilePath);
+            await _pipelinesFactory.TranscribeFilePipeline().InvokeAsync(pipelineContext);
+        }
+        finally
+        {
+            IsBusy = false;
+        }
     }
 
     public async Task RemoveAsync(HistoryItemViewModel item)

@@ -178,6 +178,8 @@ internal sealed class HotKeyItem : ViewModelBase, ICollectionItem, INotifyProper
             }
             this.RaisePropertyChanged(nameof(SupportsHoldOption));
             this.RaisePropertyChanged(nameof(HasOptions));
+            this.RaisePropertyChanged(nameof(IsFrozen));
+            this.RaisePropertyChanged(nameof(CanBeDeleted));
             UpdateOptions();
         }
     }

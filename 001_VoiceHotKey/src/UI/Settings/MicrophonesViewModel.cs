@@ -175,6 +175,11 @@ internal class MicrophonesViewModel : ReactiveObject
                     if (audioLevelTracker != null)
                     {
                         _audioLevelTrackers.Remove(audioLevelTracker);
+                        if (_levelSubscribers.TryRemove(audioLevelTracker, out var handler))
+                        {
+                            audioLevelTracker.LevelChanged -= handler;
+                        }
+
                         audioLevelTracker.Dispose();
                     }
 

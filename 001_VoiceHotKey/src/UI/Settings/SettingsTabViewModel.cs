@@ -265,9 +265,10 @@ namespace VoiceHotKey.UI.Settings
       get => _microphonesViewModel.GetOrDefault(_appOptionsManager.Recording.DeviceId, _appOptionsManager.Recording.DeviceName);
       set
       {
-        // Clearing the selection stores empty id and name rather than null.
+        // Clearing the selection stores empty id and name rather than null; so does the default
+        // entry, whose name is only a localized label.
         _appOptionsManager.Recording.DeviceId = value?.Id ?? string.Empty;
-        _appOptionsManager.Recording.DeviceName = value?.Name ?? string.Empty;
+        _appOptionsManager.Recording.DeviceName = value == MicrophoneViewModel.Default ? string.Empty : value?.Name ?? string.Empty;
         _appOptionsManager.Changed();
         this.RaisePropertyChanged();
       }
@@ -329,7 +330,7 @@ namespace VoiceHotKey.UI.Settings
       set
       {
         _appOptionsManager.Recording.SecondaryDeviceId = value?.Id ?? string.Empty;
-        _appOptionsManager.Recording.SecondaryDeviceName = value?.Name ?? string.Empty;
+        _appOptionsManager.Recording.SecondaryDeviceName = value == MicrophoneViewModel.Default ? string.Empty : value?.Name ?? string.Empty;
         _appOptionsManager.Changed();
         this.RaisePropertyChanged();
       }

@@ -59,6 +59,7 @@ internal class LanguagesEditorViewModel : ReactiveObject, IDisposable
                     languageDesc = new LanguageItemViewModel(lang, lang);
 
                     _allLanguages.Add(languageDesc);
+                    _allLanguagesWithoutEmpty.Add(languageDesc);
                 }
 
                 Add(languageDesc);
