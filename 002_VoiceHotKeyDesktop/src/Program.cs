@@ -101,7 +101,7 @@ class Program
                     // programs are left running.
                     if (path == processFilename)
                     {
-                        // The update trigged another Update process.
+                        // The update triggered another Update process.
                         try
                         {
                             process.Kill();
@@ -109,7 +109,7 @@ class Program
                         catch (Exception e)
                         {
                             Global.WriteCriticalLog(e,
-                                $"Update.exe process was running when it should not! Failed to kill it.");
+                                "Update.exe process was running when it should not! Failed to kill it.");
                         }
                     }
                 }
@@ -121,7 +121,7 @@ class Program
         }
         catch (Exception e)
         {
-            Global.WriteCriticalLog(e, $"Failed to resolve Update processes");
+            Global.WriteCriticalLog(e, "Failed to resolve Update processes");
         }
     }
 
