@@ -26,7 +26,7 @@ internal class InputStroke
 
   #region Event
 
-  public event EventHandler<Key[]>? Timeouted;
+  public event EventHandler<Key[]>? TimedOut;
 
   #endregion
 
@@ -49,7 +49,7 @@ internal class InputStroke
   public InputStroke()
   {
     // Fires once, 2000 ms after the last keyboard Push; only keyboard pushes restart it, so mouse
-    // activity alone never raises Timeouted.
+    // activity alone never raises TimedOut.
     _timeoutTimer = new System.Timers.Timer(2000);
     _timeoutTimer.Elapsed += TimeoutTimerOnElapsed;
     _timeoutTimer.AutoReset = false;
@@ -65,12 +65,12 @@ internal class InputStroke
     {
       var keys = _keyToHandled.Keys.ToArray();
 
-      Timeouted?.Invoke(this, keys);
+      TimedOut?.Invoke(this, keys);
     }
 
     if (_countDown != 0)
     {
-      List<Key>? keysReleased = null;
+      List<Key>? heldKeys = null;
       // Snapshot the keys so concurrent pushes cannot break the enumeration.
       foreach(var key in _keys.Keys.ToArray())
       {
@@ -78,16 +78,16 @@ internal class InputStroke
         {
           if (value)
           {
-            keysReleased ??= [];
+            heldKeys ??= [];
 
-            keysReleased.Add(key);
+            heldKeys.Add(key);
           }
         }
       }
 
-      if (keysReleased != null)
+      if (heldKeys != null)
       {
-        Timeouted?.Invoke(this, keysReleased.ToArray());
+        TimedOut?.Invoke(this, heldKeys.ToArray());
       }
     }
   }
@@ -101,7 +101,7 @@ internal class InputStroke
     if (!_mouseKeys.TryGetValue(key, out var currentState))
     {
       // buttons down event always comes before up event
-      if (GlobalKMouseHookEx.IsDown(state)) // new key and buttons is down state
+      if (GlobalMouseHookEx.IsDown(state)) // new key and buttons is down state
       {
         _mouseKeys[key] = true;
 
@@ -115,7 +115,7 @@ internal class InputStroke
     }
 
     // when we have a record in _mouseKeys
-    if (GlobalKMouseHookEx.IsDown(state))
+    if (GlobalMouseHookEx.IsDown(state))
     {
       if (currentState == false) // previously up
       {
@@ -126,7 +126,7 @@ internal class InputStroke
         return true;
       }
     }
-    else if (GlobalKMouseHookEx.IsUp(state))
+    else if (GlobalMouseHookEx.IsUp(state))
     {
       if (currentState) // previously down
       {
@@ -145,11 +145,11 @@ internal class InputStroke
 
   public void MarkHandled(MouseButtonKey key, MouseButtonStates state)
   {
-    if (GlobalKMouseHookEx.IsDown(state))
+    if (GlobalMouseHookEx.IsDown(state))
     {
       _mouseKeyToHandled[key] = true;
     }
-    else if(GlobalKMouseHookEx.IsUp(state))
+    else if(GlobalMouseHookEx.IsUp(state))
     {
       _mouseKeyToHandled.Remove(key);
     }

@@ -232,12 +232,12 @@ class VirtualKeyboard : IVirtualDevice
 
 
 		// An auto-repeat of a held key is swallowed again but does not change the counters.
-		if (_keyToState.TryGetValue(args.Key, out var state1) && state1.IsDown)
+		if (_keyToState.TryGetValue(args.Key, out var heldState) && heldState.IsDown)
 		{
 			if (!CanSkipHandle(args.Key))
 			{
 				args.Handled = true;
-				state1.IsHandled = true;
+				heldState.IsHandled = true;
 			}
 
 			return args;
@@ -259,15 +259,15 @@ class VirtualKeyboard : IVirtualDevice
 		}
 
 
-		var state2 = _keyToState.AddOrUpdate(args.Key, _ => new VirtualKeyState(), (_, state) => state);
+		var keyState = _keyToState.AddOrUpdate(args.Key, _ => new VirtualKeyState(), (_, state) => state);
 
-		var stateChanged = state2.SetDown(true);
+		var stateChanged = keyState.SetDown(true);
 
 		// Shift and Ctrl are passed through to the system; every other tracked key is swallowed.
 		if (!CanSkipHandle(args.Key))
 		{
 			args.Handled = true;
-			state2.IsHandled = true;
+			keyState.IsHandled = true;
 		}
 
 		if (!stateChanged)
@@ -286,20 +286,20 @@ class VirtualKeyboard : IVirtualDevice
 		}
 		Interlocked.Increment(ref _countDown);
 
-		var hotKey1 = MatchHotKeyOrDefault();
+		var matchedHotKey = MatchHotKeyOrDefault();
 
-		if (hotKey1 is null)
+		if (matchedHotKey is null)
 		{
 			return args;
 		}
 
-		// we can raise it imiadiantly and not wait for key up
-		// because hot key match event can immediantly affect state of the app and system
+		// we can raise it immediately and not wait for key up
+		// because hot key match event can immediately affect state of the app and system
 		// for example alt+tab can change active window
-		if (hotKey1.HoldOption == "Hold")
+		if (matchedHotKey.HoldOption == "Hold")
 		{
 			Interlocked.Increment(ref _hotKeySent);
-			HotKeyReceived?.Invoke(this, hotKey1);
+			HotKeyReceived?.Invoke(this, matchedHotKey);
         }
 
 		return args;
@@ -328,7 +328,7 @@ class VirtualKeyboard : IVirtualDevice
 			// 0 index item match first pressed key and so on
 			if (
                 TryGetKey(hotKey, _countDown, out var key) && key == args.Key &&
-				IsPrevKeysAreDown(hotKey, _countDown))
+				ArePreviousKeysDown(hotKey, _countDown))
             {
 				return true;
             }
@@ -355,18 +355,18 @@ class VirtualKeyboard : IVirtualDevice
 		    return true;
 	    }
 
-	    var except = index - gesture.ModifierKeys.Length;
-	    if (except < 0 || gesture.Keys.Length <= except)
+	    var keyIndex = index - gesture.ModifierKeys.Length;
+	    if (keyIndex < 0 || gesture.Keys.Length <= keyIndex)
 	    {
 		    key = default;
 		    return false;
 	    }
 
-	    key = gesture.Keys[except];
+	    key = gesture.Keys[keyIndex];
 	    return true;
     }
 
-    private bool IsPrevKeysAreDown(HotKeyRecord gesture, int toExclusiveIndex)
+    private bool ArePreviousKeysDown(HotKeyRecord gesture, int toExclusiveIndex)
     {
 	    for (var i = 0; i < toExclusiveIndex; i++)
 	    {
@@ -415,8 +415,7 @@ class VirtualKeyboard : IVirtualDevice
 
     private bool CanBeHotKey(GlobalKeyboardHookEventArgs args)
     {
-	    var allkeys = _hotKeyOptions.AllKeys;
-	    return allkeys.Contains(args.Key);
+	    return _hotKeyOptions.AllKeys.Contains(args.Key);
     }
 
 

@@ -54,7 +54,7 @@ class VirtualMouse : IVirtualDevice
 			return;
         }
 
-		if (GlobalKMouseHookEx.IsUp(args.State))
+		if (GlobalMouseHookEx.IsUp(args.State))
 		{
 			if (_keyToState.TryGetValue(args.Key, out var state) && state.IsDown)
 			{
@@ -65,7 +65,7 @@ class VirtualMouse : IVirtualDevice
 				if (!_isHotKeyReleased)
 				{
 					_isHotKeyReleased = true;
-					// ok to do now that when alt key is up
+					// ok to do now that the button is up
 					hotKey = MatchHotKeyOrDefault();
 				}
 
@@ -100,14 +100,14 @@ class VirtualMouse : IVirtualDevice
 		}
 
 
-		if (!GlobalKMouseHookEx.IsDown(args.State))
+		if (!GlobalMouseHookEx.IsDown(args.State))
 		{
 			return;
 		}
 
-		var state2 = _keyToState.AddOrUpdate(args.Key, _ => new VirtualKeyState(), (_, state) => state);
+		var buttonState = _keyToState.AddOrUpdate(args.Key, _ => new VirtualKeyState(), (_, state) => state);
 
-		var stateChanged = state2.SetDown(true);
+		var stateChanged = buttonState.SetDown(true);
 
 		args.Handled = true;
 
@@ -127,14 +127,14 @@ class VirtualMouse : IVirtualDevice
 
 		_countDown++;
 
-		var hotKey1 = MatchHotKeyOrDefault();
+		var matchedHotKey = MatchHotKeyOrDefault();
 
-		if (hotKey1 is null)
+		if (matchedHotKey is null)
 		{
 			return;
 		}
 
-        HotKeyReceived?.Invoke(this, hotKey1);
+        HotKeyReceived?.Invoke(this, matchedHotKey);
 	}
 
 	public event EventHandler<HotKeyRecord>? HotKeyReceived;
@@ -144,8 +144,7 @@ class VirtualMouse : IVirtualDevice
 	public event EventHandler? Released;
     private bool CanBeHotKey(GlobalMouseHookEventArgs args)
     {
-	    var allButtons = _hotKeyOptions.AllMouseButtons;
-	    return allButtons.Contains(args.Key);
+	    return _hotKeyOptions.AllMouseButtons.Contains(args.Key);
     }
 
 	private HotKeyRecord? MatchHotKeyOrDefault()

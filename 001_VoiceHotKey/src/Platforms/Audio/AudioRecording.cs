@@ -16,7 +16,7 @@ public class AudioRecording
 
     public float MinLevel { get; init; } = -1;
 
-    public float AvLevel { get; init; } = -1;
+    public float AverageLevel { get; init; } = -1;
 
     public AudioRecording(string filePath, int duration)
     {

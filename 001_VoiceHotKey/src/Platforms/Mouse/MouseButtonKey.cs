@@ -27,14 +27,14 @@ public record MouseButtonKey(MouseButtons Button, int ExtraButton)
             return false;
         }
 
-        var v = value.Substring("Mouse".Length);
+        var suffix = value.Substring("Mouse".Length);
 
         // Checked before the enum name, so "MouseExtra" without a number fails rather than parsing
         // as the Extra button.
-        if (v.StartsWith("Extra"))
+        if (suffix.StartsWith("Extra"))
         {
-            v = v.Substring("Extra".Length);
-            if (int.TryParse(v, out var number))
+            suffix = suffix.Substring("Extra".Length);
+            if (int.TryParse(suffix, out var number))
             {
                 mouseButtonKey = new MouseButtonKey(MouseButtons.Extra, number);
                 return true;
@@ -47,7 +47,7 @@ public record MouseButtonKey(MouseButtons Button, int ExtraButton)
         else
         {
             // Case is ignored here, though the "Mouse" prefix must match exactly.
-            if (Enum.TryParse(v, true, out MouseButtons mouseButton))
+            if (Enum.TryParse(suffix, true, out MouseButtons mouseButton))
             {
                 mouseButtonKey = new MouseButtonKey(mouseButton, 0);
                 return true;
