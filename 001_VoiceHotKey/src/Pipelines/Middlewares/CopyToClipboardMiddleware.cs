@@ -7,7 +7,7 @@ using VoiceHotKey.Platforms;
 namespace VoiceHotKey.Pipelines.Middlewares
 {
     /// <summary>
-    /// Copies highlighted to conversation text, if there is not highlighted text then copies clipboard text 
+    /// Copies highlighted text into the context, if there is not highlighted text then copies clipboard text 
     /// </summary>
     internal class CopyToClipboardMiddleware : IPipelineMiddleware<PipelineContext>
     {

@@ -6,7 +6,7 @@ using VoiceHotKey.Services.History;
 namespace VoiceHotKey.Pipelines.Middlewares
 {
     /// <summary>
-    /// Load last recording history item intro context to transcribe it.
+    /// Load last recording history item into context to transcribe it.
     /// </summary>
     internal class LoadLastHistoryItemIntoContextMiddleware : IPipelineMiddleware<PipelineContext>
     {

@@ -22,12 +22,12 @@ internal class StatusMiddleware : IPipelineMiddleware<PipelineContext>
     public async Task<PipelineContext> InvokeAsync(PipelineContext context, PipelineDelegate<PipelineContext> next)
     {
         Logger.Info("Subcribe to status changing");
-        context.StatusChanged += OnRecordingContextStatusChanged;
+        context.StatusChanged += OnContextStatusChanged;
 
         // Kept in a local so the same delegate instance can be removed in the finally block; a
         // fresh lambda would not unsubscribe.
-        EventHandler userCancelEvt = (sender, e) => { context.UserCancel(); };
-        _statusWindowManager.UserCancelled += userCancelEvt;
+        EventHandler userCancelledHandler = (sender, e) => { context.UserCancel(); };
+        _statusWindowManager.UserCancelled += userCancelledHandler;
 
         // The finally block detaches both handlers even when a later step throws, so the shared
         // window manager never keeps a reference to a finished context.
@@ -38,8 +38,8 @@ internal class StatusMiddleware : IPipelineMiddleware<PipelineContext>
         finally
         {
             Logger.Info("Unsubcribe to status changing");
-            context.StatusChanged -= OnRecordingContextStatusChanged;
-            _statusWindowManager.UserCancelled -= userCancelEvt;
+            context.StatusChanged -= OnContextStatusChanged;
+            _statusWindowManager.UserCancelled -= userCancelledHandler;
         }
     }
 
@@ -47,7 +47,7 @@ internal class StatusMiddleware : IPipelineMiddleware<PipelineContext>
     /// async void because it is an event handler; an exception from SetAsync is not observed by the
     /// pipeline.
     /// </summary>
-    private async void OnRecordingContextStatusChanged(object? sender, PipelineContextStatus status)
+    private async void OnContextStatusChanged(object? sender, PipelineContextStatus status)
     {
         Logger.Info("Status change to {status}", status);
         var context = sender as IPipelineContext;

@@ -91,22 +91,22 @@ internal class TranscribeMiddleware : IPipelineMiddleware<PipelineContext>
 
         var completionData = ResolveTranscribeCompletionData(context);
         Logger.Info("Transcribe file {RecordingFilePath}. Timeout: {timeout}", context.RecordingFilePath, timeout);
-        var resut = await _backendClient.TranscribeAsync(_balancersManager, context.RecordingFilePath,
+        var result = await _backendClient.TranscribeAsync(_balancersManager, context.RecordingFilePath,
             completionData, context.TranscribeOptions,
             context.UploadProgress,
             context.TranscribeProgress, timeout,
             s => context.SetStatus(StatusMiddleware.Cast(s)),
             context.UserCancellationToken);
-        context.TranscribedText = resut.Text;
-        context.TranscribedLang = resut.Language;
+        context.TranscribedText = result.Text;
+        context.TranscribedLang = result.Language;
         // An empty completion does not overwrite a value already on the context.
-        if (!string.IsNullOrEmpty(resut.Completion))
+        if (!string.IsNullOrEmpty(result.Completion))
         {
-            context.CompletionText = resut.Completion;
+            context.CompletionText = result.Completion;
         }
         Logger.Info(
             "Transribe finished Lang {Language}. with result: {Text}. completion: {Completion}",
-            resut.Language, resut.Text, resut.Completion);
+            result.Language, result.Text, result.Completion);
 
         // Split pieces get a trailing space so consecutive parts do not run together when joined.
         if (context.Split)
@@ -121,7 +121,7 @@ internal class TranscribeMiddleware : IPipelineMiddleware<PipelineContext>
             }
         }
         // Empty text fails a whole recording, but an empty split piece is tolerated.
-        if (!context.Split && string.IsNullOrEmpty(resut.Text))
+        if (!context.Split && string.IsNullOrEmpty(result.Text))
         {
             context.SetStatus(PipelineContextStatus.Error);
         }
