@@ -7,7 +7,7 @@ using VoiceHotKey.Core;
 namespace VoiceHotKey.Services.History;
 
 /// <summary>
-/// The dictation history: one JSON line per item in history.jsonl of the app-data folder, listed
+/// The dictation history: one JSON line per item in history.jsonl of the history folder, listed
 /// newest first.
 /// </summary>
 public class HistoryService

@@ -285,10 +285,10 @@ namespace VoiceHotKey.Services.VoiceHotKeyService
 
         private static void RemoveFromBlackList(AIServerInfo[] servers, AIServerDto server)
         {
-            var s = servers.FirstOrDefault(x => x.Dto.Uuid == server.Uuid);
-            if (s != null)
+            var serverInfo = servers.FirstOrDefault(x => x.Dto.Uuid == server.Uuid);
+            if (serverInfo != null)
             {
-                s.BlacklistTimestamp = null;
+                serverInfo.BlacklistTimestamp = null;
             }
         }
 
@@ -297,10 +297,10 @@ namespace VoiceHotKey.Services.VoiceHotKeyService
         /// </summary>
         public static void MoveToBlackList(AIServerInfo[] servers, AIServerDto server)
         {
-            var s = servers.FirstOrDefault(x => x.Dto.Uuid == server.Uuid);
-            if (s != null)
+            var serverInfo = servers.FirstOrDefault(x => x.Dto.Uuid == server.Uuid);
+            if (serverInfo != null)
             {
-                s.BlacklistTimestamp = DateTime.UtcNow;
+                serverInfo.BlacklistTimestamp = DateTime.UtcNow;
             }
         }
 

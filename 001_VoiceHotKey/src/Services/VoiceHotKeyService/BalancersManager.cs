@@ -217,19 +217,19 @@ namespace VoiceHotKey.Services.VoiceHotKeyService
 
         private static void RemoveFromBlackList(BalancerInfo[] balancers, BalancerDto balancer)
         {
-            var s = balancers.FirstOrDefault(x => x.Dto.Uuid == balancer.Uuid);
-            if (s != null)
+            var balancerInfo = balancers.FirstOrDefault(x => x.Dto.Uuid == balancer.Uuid);
+            if (balancerInfo != null)
             {
-                s.BlacklistTimestamp = null;
+                balancerInfo.BlacklistTimestamp = null;
             }
         }
 
         private static void MoveToBlackList(BalancerInfo[] balancers, BalancerDto balancer)
         {
-            var s = balancers.FirstOrDefault(x => x.Dto.Uuid == balancer.Uuid);
-            if (s != null)
+            var balancerInfo = balancers.FirstOrDefault(x => x.Dto.Uuid == balancer.Uuid);
+            if (balancerInfo != null)
             {
-                s.BlacklistTimestamp = DateTime.UtcNow;
+                balancerInfo.BlacklistTimestamp = DateTime.UtcNow;
             }
         }
 

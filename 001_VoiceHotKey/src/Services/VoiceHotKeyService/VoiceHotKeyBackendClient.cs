@@ -188,11 +188,8 @@ class VoiceHotKeyBackendClient
         using var response = await httpClient.GetAsync(url, cancellationToken);
         await EnsureIsSuccessAsync("auth request", response, cancellationToken);
 
-        var authResponse = await response.Content.ReadFromJsonAsync(BackendSourceGenerationContext.Custom.AuthRequestResponse,
+        return await response.Content.ReadFromJsonAsync(BackendSourceGenerationContext.Custom.AuthRequestResponse,
             cancellationToken: cancellationToken);
-
-
-        return authResponse;
     }
 
     public async Task<UserResponse> MeAsync(HttpClient client, CancellationToken cancellationToken)
@@ -212,14 +209,12 @@ class VoiceHotKeyBackendClient
 
     public Task<UserResponse> FastMeAsync(CancellationToken cancellationToken = default)
     {
-        var httpClient = CreateNoPolicyClient(); //do not use retries
-        return MeAsync(httpClient, cancellationToken);
+        return MeAsync(CreateNoPolicyClient(), cancellationToken); //do not use retries
     }
 
     public Task<UserResponse> MeAsync(CancellationToken cancellationToken)
     {
-        var httpClient = CreateApiClient();
-        return MeAsync(httpClient, cancellationToken);
+        return MeAsync(CreateApiClient(), cancellationToken);
     }
 
     public Task<AIServersResponse> GetAIServersFastAsync(CancellationToken cancellationToken)
@@ -237,10 +232,8 @@ class VoiceHotKeyBackendClient
         using var response = await client.GetAsync(VoiceHotKeyBackendBaseAddress + "/ai/servers", cancellationToken);
         await EnsureIsSuccessAsync("GetAIServers", response, cancellationToken);
 
-        var serverUserResponse = await response.Content.ReadFromJsonAsync(BackendSourceGenerationContext.Custom.AIServersResponse,
+        return await response.Content.ReadFromJsonAsync(BackendSourceGenerationContext.Custom.AIServersResponse,
             cancellationToken: cancellationToken);
-
-        return serverUserResponse;
     }
 
     public Task<BalancersResponse> GetBalancersAsync(CancellationToken cancellationToken)
@@ -258,10 +251,8 @@ class VoiceHotKeyBackendClient
         using var response = await client.GetAsync(VoiceHotKeyBackendBaseAddress + "/balancers", cancellationToken);
         await EnsureIsSuccessAsync("GetBalancers", response, cancellationToken);
 
-        var balancersResponse = await response.Content.ReadFromJsonAsync(BackendSourceGenerationContext.Custom.BalancersResponse,
+        return await response.Content.ReadFromJsonAsync(BackendSourceGenerationContext.Custom.BalancersResponse,
             cancellationToken: cancellationToken);
-
-        return balancersResponse;
     }
 
     /// <summary>
@@ -369,9 +360,9 @@ class VoiceHotKeyBackendClient
 
         Exception? lastException = null;
 
-        var balancerDto = serversManager.GetOrDefault();
+        var serverDto = serversManager.GetOrDefault();
 
-        while (balancerDto != null)
+        while (serverDto != null)
         {
             try
             {
@@ -379,30 +370,30 @@ class VoiceHotKeyBackendClient
                 // timeout multiplied by the number of servers.
                 using var cts = new CancellationTokenSource(timeout);
 
-                var completeAsync = await CompleteAsync(balancerDto, completionRequest, cts.Token);
+                var completionResponse = await CompleteAsync(serverDto, completionRequest, cts.Token);
 
                 // This refresh runs only if an earlier server failed and a later one succeeded.
-                if (lastException != null) //if a retry attempt is successful, refresh all balancers
+                if (lastException != null) //if a retry attempt is successful, refresh all servers
                     serversManager.RefreshInBackground();
 
-                return completeAsync;
+                return completionResponse;
             }
             catch (LicenseApiException licenseApiException)
             {
-                Logger.Error(licenseApiException, "problem with license. failed to transcribe on {balancer}", balancerDto);
+                Logger.Error(licenseApiException, "problem with license. failed to transcribe on {balancer}", serverDto);
                 throw;
             }
             catch (Exception ex)
             {
-                Logger.Error(ex, "failed to transcribe on {server}", balancerDto);
+                Logger.Error(ex, "failed to transcribe on {server}", serverDto);
                 // As with transcription, an error flagged Stop ends failover at once. Any other
                 // error blacklists this server and moves to the next.
                 if (ex.Data.Contains("ErrorResponse") && ex.Data["ErrorResponse"] is ErrorResponse errorResponse &&
                     errorResponse.Stop == true)
                     throw;
 
-                serversManager.MoveToBlackList(balancerDto);
-                balancerDto = serversManager.GetOrDefault();
+                serversManager.MoveToBlackList(serverDto);
+                serverDto = serversManager.GetOrDefault();
 
                 lastException = ex;
             }
@@ -685,7 +676,7 @@ class VoiceHotKeyBackendClient
                         // the same upload.
                         if (reader.EndOfStream)
                         {
-                            Logger.Debug($"Stream was closed. Let's try again!");
+                            Logger.Debug("Stream was closed. Let's try again!");
                             break;
                         }
 
@@ -730,11 +721,11 @@ class VoiceHotKeyBackendClient
                         }
 
                         //trying to parse like ErrorResponse
-                        var eApiErrorResponse = JsonSerializer.Deserialize(line, BackendSourceGenerationContext.Custom.ErrorResponse);
-                        if (eApiErrorResponse != null && eApiErrorResponse.Status != null)
+                        var lineErrorResponse = JsonSerializer.Deserialize(line, BackendSourceGenerationContext.Custom.ErrorResponse);
+                        if (lineErrorResponse != null && lineErrorResponse.Status != null)
                         {
-                            throw ErrorResponseToException("file-transcribe", urlWithQuery, (HttpStatusCode)eApiErrorResponse.Status,
-                                eApiErrorResponse);
+                            throw ErrorResponseToException("file-transcribe", urlWithQuery, (HttpStatusCode)lineErrorResponse.Status,
+                                lineErrorResponse);
                         }
 
                         //successfully parsed response
@@ -1062,7 +1053,7 @@ class VoiceHotKeyBackendClient
     public async Task SetUserConfigAsync<TData>(HttpClient client, UserConfigType type, TData data,
         JsonTypeInfo<TData> jsonTypeInfo, CancellationToken cancellationToken = default)
     {
-        var urlWithQuery = $"{VoiceHotKeyBackendBaseAddress}/users/config?type={type.ToApiString()}&app={"win"}";
+        var urlWithQuery = $"{VoiceHotKeyBackendBaseAddress}/users/config?type={type.ToApiString()}&app=win";
 
         var body = JsonSerializer.Serialize(data, jsonTypeInfo);
 
@@ -1075,16 +1066,14 @@ class VoiceHotKeyBackendClient
 
     public async Task<UserConfigResponse?> GetUserConfigAsync(HttpClient client,UserConfigType type, CancellationToken cancellationToken)
     {
-        var urlWithQuery = $"{VoiceHotKeyBackendBaseAddress}/users/config?type={type.ToApiString()}&app={"win"}";
+        var urlWithQuery = $"{VoiceHotKeyBackendBaseAddress}/users/config?type={type.ToApiString()}&app=win";
 
         using var response = await client.GetAsync(urlWithQuery, cancellationToken);
 
         await EnsureIsSuccessAsync("GetUserConfig", response, cancellationToken);
 
-        var serverUserResponse = await response.Content.ReadFromJsonAsync(BackendSourceGenerationContext.Custom.UserConfigResponse,
+        return await response.Content.ReadFromJsonAsync(BackendSourceGenerationContext.Custom.UserConfigResponse,
             cancellationToken: cancellationToken);
-
-        return serverUserResponse;
     }
 
     public HttpClient CreateApiClient()
@@ -1107,10 +1096,10 @@ class VoiceHotKeyBackendClient
     /// </summary>
     private void AddDefaultHeaders(HttpClient httpClient)
     {
-        var instance = _appOptionsManager.AccountOptions.Load();
-        if (!string.IsNullOrEmpty(instance.Token))
+        var accountOptions = _appOptionsManager.AccountOptions.Load();
+        if (!string.IsNullOrEmpty(accountOptions.Token))
         {
-            httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", instance.Token);
+            httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accountOptions.Token);
         }
 
         // The language list is cleared first because a factory client may share headers configured
@@ -1152,17 +1141,17 @@ class VoiceHotKeyBackendClient
             using var response = await httpClient.GetAsync(url);
             if (!response.IsSuccessStatusCode)
             {
-                var errorResponse = string.Empty;
+                var errorBody = string.Empty;
                 try
                 {
-                    errorResponse = await response.Content.ReadAsStringAsync();
+                    errorBody = await response.Content.ReadAsStringAsync();
                 }
                 catch
                 {
                     // ignored
                 }
 
-                Logger.Warn("Ping failed for balancer {name} {url}: {details}", dto.Name, dto.Url, errorResponse);
+                Logger.Warn("Ping failed for balancer {name} {url}: {details}", dto.Name, dto.Url, errorBody);
                 return false;
             }
 
@@ -1202,17 +1191,17 @@ class VoiceHotKeyBackendClient
             using var response = await httpClient.GetAsync(url);
             if (!response.IsSuccessStatusCode)
             {
-                var errorResponse = string.Empty;
+                var errorBody = string.Empty;
                 try
                 {
-                    errorResponse = await response.Content.ReadAsStringAsync();
+                    errorBody = await response.Content.ReadAsStringAsync();
                 }
                 catch
                 {
                     // ignored
                 }
 
-                Logger.Warn("Ping failed for AI server {name} {url}: {details}", dto.Name, dto.Url, errorResponse);
+                Logger.Warn("Ping failed for AI server {name} {url}: {details}", dto.Name, dto.Url, errorBody);
                 return false;
             }
 
