@@ -82,7 +82,7 @@ internal sealed class HotKeyItem : ViewModelBase, ICollectionItem, INotifyProper
         }
         else
         {
-            _holdOption = HotKeyHoldOption.PressHoldOption!;
+            _holdOption = HotKeyHoldOption.PressHoldOption;
         }
         // Passing the stored id lets the previously chosen AI option be reselected once the list
         // is built.

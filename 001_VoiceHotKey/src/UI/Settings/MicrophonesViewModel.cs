@@ -101,9 +101,9 @@ internal class MicrophonesViewModel : ReactiveObject
     public void StopLevelTracking()
     {
         _isTracking = false;
-        foreach (var x in Items)
+        foreach (var microphone in Items)
         {
-            x.Level = 0;
+            microphone.Level = 0;
         }
 
         foreach (var audioLevelTracker in _audioLevelTrackers)
@@ -125,9 +125,9 @@ internal class MicrophonesViewModel : ReactiveObject
     public void StartLevelTracking()
     {
         _isTracking = true;
-        foreach (var x in Items)
+        foreach (var microphone in Items)
         {
-            StartTracking(x);
+            StartTracking(microphone);
         }
     }
 
@@ -248,12 +248,12 @@ internal class MicrophonesViewModel : ReactiveObject
         // Keeps the default first, then online before offline; OrderBy is stable, so order within
         // each group is kept.
         var orderedItems = Items.Skip(1).OrderBy(x => x.Offline ? 10 : 0).ToList();
-        var def = Items[0];
+        var defaultItem = Items[0];
 
         // Items is rebuilt in place rather than replaced because views bind to this collection
         // instance.
         Items.Clear();
-        Items.Add(def);
+        Items.Add(defaultItem);
 
         foreach (var orderedItem in orderedItems)
         {

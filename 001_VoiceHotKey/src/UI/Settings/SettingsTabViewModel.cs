@@ -18,7 +18,7 @@ namespace VoiceHotKey.UI.Settings
 {
   class SettingsTabViewModel : ReactiveUI.Validation.Helpers.ReactiveValidationObject, IActivatableViewModel
   {
-    private UILanguageViewModel _selectedUILanguages;
+    private UILanguageViewModel _selectedUILanguage;
     private ThemeViewModel _selectedTheme;
     private readonly IAppOptionsManager _appOptionsManager;
     private readonly Pathes _pathes;
@@ -95,8 +95,7 @@ namespace VoiceHotKey.UI.Settings
       set
       {
         // As with DurationThreshold, null becomes 1 and other values are stored unchanged.
-        var val = (value ?? 1);
-        _appOptionsManager.Recording.SilenceDurationThreshold = val;
+        _appOptionsManager.Recording.SilenceDurationThreshold = value ?? 1;
         this.RaisePropertyChanged();
         _appOptionsManager.Changed();
       }
@@ -132,7 +131,7 @@ namespace VoiceHotKey.UI.Settings
         var notificationOptions = _appOptionsManager.NotificationsOptions.Load();
         // RemindToUseInterval is guarded so that re-setting the same value neither raises a change
         // nor saves the notification options again.
-        if (!(notificationOptions.RemindToUseInterval == value))
+        if (notificationOptions.RemindToUseInterval != value)
         {
           // Null or any value below 1 is stored as 1, so the interval is always at least 1; for
           // example 0 or -5 becomes 1.
@@ -210,27 +209,27 @@ namespace VoiceHotKey.UI.Settings
       {
         this.RaiseAndSetIfChanged(ref _selectedTheme, value);
         // A null theme is saved as System.
-        var val = value?.Theme ?? AppTheme.System;
-        if (UIOptions.Instance.AppTheme != val)
+        var theme = value?.Theme ?? AppTheme.System;
+        if (UIOptions.Instance.AppTheme != theme)
         {
-          UIOptions.Instance.AppTheme = val;
+          UIOptions.Instance.AppTheme = theme;
           UIOptions.Instance.Save();
-          SystemOptions.SetTheme(val);
+          SystemOptions.SetTheme(theme);
           this.RaisePropertyChanged();
         }
       }
     }
 
-    public UILanguageViewModel SelectedUILanguages
+    public UILanguageViewModel SelectedUILanguage
     {
-      get => _selectedUILanguages ?? (_selectedUILanguages = UILanguages.FirstOrDefault(x => x.CultureName == UIOptions.Instance.CultureName));
+      get => _selectedUILanguage ?? (_selectedUILanguage = UILanguages.FirstOrDefault(x => x.CultureName == UIOptions.Instance.CultureName));
       set
       {
-        this.RaiseAndSetIfChanged(ref _selectedUILanguages, value);
-        var val = value?.CultureName;
-        if (UIOptions.Instance.CultureName != val)
+        this.RaiseAndSetIfChanged(ref _selectedUILanguage, value);
+        var cultureName = value?.CultureName;
+        if (UIOptions.Instance.CultureName != cultureName)
         {
-          UIOptions.Instance.CultureName = val;
+          UIOptions.Instance.CultureName = cultureName;
           UIOptions.Instance.Save();
           // A null selection is stored as a null culture name and falls back to "en" for the
           // resources.

@@ -102,7 +102,7 @@ namespace VoiceHotKey.UI.Settings
 		/// Only the languages editor is disposed, because this class creates it. The hot key editor
 		/// is passed in.
 		/// </summary>
-		protected override void Dispose( Boolean disposing )
+		protected override void Dispose( bool disposing )
 		{
 			if( disposing )
 			{

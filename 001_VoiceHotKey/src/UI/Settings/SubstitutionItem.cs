@@ -22,24 +22,24 @@ namespace VoiceHotKey.UI.Settings
 			_replace = replace;
 			// Blank matches pass, so the trailing empty row shows no error.
 			this.ValidationRule( viewModel => viewModel.Match,
-				name => string.IsNullOrWhiteSpace( name ) || IsValidRegex( name ),
+				match => string.IsNullOrWhiteSpace( match ) || IsValidRegex( match ),
 				Resources.ShouldBeValidRegexExpression );
 		}
 
 		public int Index { get; set; }
 
-		bool IsValidRegex( string name )
+		bool IsValidRegex( string pattern )
 		{
 			// Text that IsRegEx does not flag is always valid. Only flagged text is compiled, and
 			// any exception marks it invalid.
-			if( !SubstitutionPair.IsRegEx( name ) )
+			if( !SubstitutionPair.IsRegEx( pattern ) )
 			{
 				return true;
 			}
 
 			try
 			{
-				new Regex( name );
+				new Regex( pattern );
 				return true;
 			}
 			catch( Exception )

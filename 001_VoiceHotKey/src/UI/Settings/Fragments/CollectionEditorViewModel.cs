@@ -84,8 +84,7 @@ namespace VoiceHotKey.UI.Settings.Fragments
 		{
 			for( var index = 0; index < Items.Count; index++ )
 			{
-				var itemViewModel = Items[index];
-				itemViewModel.Index = index;
+				Items[index].Index = index;
 			}
 		}
 
@@ -105,7 +104,7 @@ namespace VoiceHotKey.UI.Settings.Fragments
 		{
 		}
 
-		void ItemOnPropertyChanged( Object sender, PropertyChangedEventArgs e )
+		void ItemOnPropertyChanged( object sender, PropertyChangedEventArgs e )
 		{
 			if( sender is not TItemViewModel item )
 			{
@@ -131,8 +130,7 @@ namespace VoiceHotKey.UI.Settings.Fragments
 				AddEmpty();
 				return;
 			}
-			var lastItem = Items.Last();
-			if( lastItem.IsEmpty )
+			if( Items.Last().IsEmpty )
 			{
 				return;
 			}
@@ -141,8 +139,7 @@ namespace VoiceHotKey.UI.Settings.Fragments
 
 		public void AddEmpty()
 		{
-			var emptyModel = CreateEmpty();
-			AddItem( emptyModel );
+			AddItem( CreateEmpty() );
 		}
 
 		public void Dispose()

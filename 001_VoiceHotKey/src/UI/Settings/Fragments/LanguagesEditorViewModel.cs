@@ -40,8 +40,8 @@ internal class LanguagesEditorViewModel : ReactiveObject, IDisposable
 
         // One slot per saved language plus one trailing blank, with at least two slots. For
         // example, ["en","de"] gives three slots and [] gives two blanks.
-        var emptyItemCount = Math.Max(2, selectedLanguages.Length + 1);
-        for (int i = 0; i < emptyItemCount; ++i)
+        var slotCount = Math.Max(2, selectedLanguages.Length + 1);
+        for (int i = 0; i < slotCount; ++i)
         {
             string lang = selectedLanguages.ElementAtOrDefault(i);
 
@@ -73,9 +73,7 @@ internal class LanguagesEditorViewModel : ReactiveObject, IDisposable
         var languageViewModel = new LanguageViewModel(Languages.Count == 0 ? _allLanguagesWithoutEmpty : _allLanguages, languageItem);
 
         // The initial value is skipped, so building the slots does not save anything.
-        var subscr = languageViewModel.ObservableForProperty(x => x.SelectedItem, false, true).Subscribe(_ => AddOrRemoveLanguageIfNeeded());
-
-        _toDispose.Add(subscr);
+        _toDispose.Add(languageViewModel.ObservableForProperty(x => x.SelectedItem, false, true).Subscribe(_ => AddOrRemoveLanguageIfNeeded()));
         Languages.Add(languageViewModel);
     }
 
