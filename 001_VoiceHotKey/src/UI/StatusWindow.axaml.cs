@@ -46,8 +46,7 @@ namespace VoiceHotKey.UI
             var left = right - Width * Screen.Scaling - 30 / Screen.Scaling;
             var top = bottom - Height * Screen.Scaling - 30 / Screen.Scaling;
 
-            var newPosition = new PixelPoint((int)left, (int)top);
-            Position = newPosition;
+            Position = new PixelPoint((int)left, (int)top);
         }
 
         public Status Status

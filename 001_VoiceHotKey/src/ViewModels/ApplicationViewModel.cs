@@ -85,7 +85,7 @@ internal class ApplicationViewModel : ReactiveObject
 
     public string ToolTipText => $"VoiceHotKey v{_updatesManagement.GetFormattedVersion()}" + (_updatesManagement.IsInstalled() ? "" : " NOT INSTALLED");
 
-    private void OnContextStarted(object? c, ActivationContext ctx)
+    private void OnContextStarted(object? sender, ActivationContext ctx)
     {
         _notificationService.CloseRemind();
 
@@ -165,7 +165,7 @@ internal class ApplicationViewModel : ReactiveObject
         });
     }
 
-    private void OnContextAborted(object? c, ActivationContext ctx)
+    private void OnContextAborted(object? sender, ActivationContext ctx)
     {
         _notificationService.CloseRemind();
 
@@ -208,7 +208,7 @@ internal class ApplicationViewModel : ReactiveObject
         }
     }
 
-    private void OnContextCompleted(object? c, ActivationContext ctx)
+    private void OnContextCompleted(object? sender, ActivationContext ctx)
     {
         _notificationService.CloseRemind();
 
@@ -278,7 +278,7 @@ internal class ApplicationViewModel : ReactiveObject
 
 
     /// <summary>
-    /// Show the settings view.
+    /// Shows the main window on the given tab.
     /// </summary>
     [RequiresUnreferencedCode("Calls DynamicBehavior.")]
     public static MainWindow Show(MainWindowTabs tab)
@@ -324,9 +324,9 @@ internal class ApplicationViewModel : ReactiveObject
             window.Show();
         }
 
-        if (window.DataContext is MainViewModel mainViewModelvm)
+        if (window.DataContext is MainViewModel mainViewModel)
         {
-            mainViewModelvm.SelectedTabIndex = (int)tab;
+            mainViewModel.SelectedTabIndex = (int)tab;
         }
 
         // Minimize then restore forces an inactive or minimized window back to the front before

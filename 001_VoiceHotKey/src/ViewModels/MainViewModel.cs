@@ -91,7 +91,7 @@ internal sealed class MainViewModel : ReactiveObject, IDisposable
     }
 
     /// <summary>
-    /// Maps a tab index to its view model; indexes not listed, including the account tab, yield
+    /// Maps a tab index to its view model; indexes not listed, including the Main (account) tab, yield
     /// null and so no buttons.
     /// </summary>
     private ReactiveObject? GetSelectedItem(int index)

@@ -59,7 +59,7 @@ namespace VoiceHotKey.Views
         {
             if (App.ServiceProvider is not null)
             {
-                if (MainView.TabControl.SelectedIndex == 0)
+                if (MainView.TabControl.SelectedIndex == (int)MainWindowTabs.Main)
                 {
                     await Task.Delay(200);
                     MainView.AccountView.FocusEmail();
@@ -76,22 +76,22 @@ namespace VoiceHotKey.Views
             }
             LoadingViewProgressBar.IsIndeterminate = false;
             
-            var sp = App.ServiceProvider;
-            var ffm = Global.ShouldForceMinimizeWindow();
+            var serviceProvider = App.ServiceProvider;
+            var forceMinimize = Global.ShouldForceMinimizeWindow();
             // Exit from the tray and the PreJIT warm-up end the app, so they always close.
-            if ((ForceClose && !ffm) || e.CloseReason == WindowCloseReason.ApplicationShutdown)
+            if ((ForceClose && !forceMinimize) || e.CloseReason == WindowCloseReason.ApplicationShutdown)
             {
                 return;
             }
-            if (sp is null)
+            if (serviceProvider is null)
             {
                 return;
             }
 
             try
             {
-                var appOptionsManager = sp.GetRequiredService<IAppOptionsManager>();
-                if (!appOptionsManager.System.MinimizeWindow && !ffm)
+                var appOptionsManager = serviceProvider.GetRequiredService<IAppOptionsManager>();
+                if (!appOptionsManager.System.MinimizeWindow && !forceMinimize)
                 {
                     return;
                 }
@@ -115,8 +115,7 @@ namespace VoiceHotKey.Views
         {
             if (App.ServiceProvider is null)
             {
-                var sp = await  Task.Run(()=>new VoiceHotKeyAppBuilder().Build());
-                App.ServiceProvider = sp;
+                App.ServiceProvider = await  Task.Run(()=>new VoiceHotKeyAppBuilder().Build());
             }
 
             // ApplicationViewModel.Show gives the window its scope and view model; only a window
@@ -137,12 +136,11 @@ namespace VoiceHotKey.Views
             {
                 var appOptionsManager = App.ServiceProvider.GetRequiredService<IAppOptionsManager>();
 #if APP_STORE
-                var c = appOptionsManager.System.RequestKeyboardPermissionInAppStore;
-                if (c)
+                if (appOptionsManager.System.RequestKeyboardPermissionInAppStore)
                 {
                     var dialog = new KeyboardPermissionView
                     {  DataContext = mainVm.KeyboardPermissionViewModel, SizeToContent = SizeToContent.Manual };
-                    mainVm.KeyboardPermissionDialogClosed += (_, r) => dialog.Close(r);
+                    mainVm.KeyboardPermissionDialogClosed += (_, granted) => dialog.Close(granted);
                     dialog.Closed += OnKeyboardPermissionDialogClosed;
                     await dialog.ShowDialog(this);
                     appOptionsManager.System.RequestKeyboardPermissionInAppStore = false;
@@ -157,16 +155,16 @@ namespace VoiceHotKey.Views
                 {
                     var dialog = new StartupPermissionView
                     {  DataContext = mainVm.StartupPermissionViewModel, SizeToContent = SizeToContent.Manual };
-                    mainVm.StartupPermissionDialogClosed += (_, r) => dialog.Close(r);
+                    mainVm.StartupPermissionDialogClosed += (_, granted) => dialog.Close(granted);
                     dialog.Closed += OnStartupPermissionDialogClosed;
                     await dialog.ShowDialog(this);
 
                 }
                 await Global.Setup();
-                var appResources = Application.Current;
-                if (appResources != null)
+                var application = Application.Current;
+                if (application != null)
                 {
-                    appResources.RequestedThemeVariant = UIOptions.Instance.AppTheme.ToThemeVariant();
+                    application.RequestedThemeVariant = UIOptions.Instance.AppTheme.ToThemeVariant();
                 }
                 
             }
@@ -231,26 +229,26 @@ namespace VoiceHotKey.Views
                 Global.RefreshOnFocus = false;
                 try
                 {
-                    var main = AvaloniaUtils.GetMainWindowOrDefault();
-                    if (main is null)
+                    var mainWindow = AvaloniaUtils.GetMainWindowOrDefault();
+                    if (mainWindow is null)
                     {
-                        var sp = App.ServiceProvider;
-                        if (sp is not null)
+                        var serviceProvider = App.ServiceProvider;
+                        if (serviceProvider is not null)
                         {
-                            var s = sp.GetRequiredService<IAccountService>();
+                            var accountService = serviceProvider.GetRequiredService<IAccountService>();
                         
-                            Task.Run(s.MeAsync).ContinueWith(x=>
+                            Task.Run(accountService.MeAsync).ContinueWith(task=>
                             {
-                                if (x.Exception is not null)
+                                if (task.Exception is not null)
                                 {
-                                    Logger.Error(x.Exception, "Failed to refresh user info");
+                                    Logger.Error(task.Exception, "Failed to refresh user info");
                                 }
                             });
                         }
                         return;
                     }
 
-                    if (main.DataContext is MainViewModel mainViewModel)
+                    if (mainWindow.DataContext is MainViewModel mainViewModel)
                     {
                         mainViewModel.AccountViewModel.RefreshMeAsync().ContinueWith(t =>
                         {

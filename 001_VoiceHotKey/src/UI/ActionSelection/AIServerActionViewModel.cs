@@ -64,7 +64,7 @@ internal class AIServerActionViewModel : ActionViewModel
         // callback or errorCallback, from the continuation.
         _backendClient.CompleteAsync(_aiServersManager, request, Constants.CompletionTimeout)
             .ContinueWith(
-                new Action<Task<CompletionResponse>>(x =>
+                x =>
                 {
                     // Exception and IsCanceled are checked before Result because reading Result on
                     // a faulted or cancelled task throws. errorCallback gets the AggregateException
@@ -76,7 +76,7 @@ internal class AIServerActionViewModel : ActionViewModel
                     }
 
                     callback(x.Result.Completion);
-                })
+                }
             );
     }
 }

@@ -41,7 +41,7 @@ namespace VoiceHotKey.UI.ActionSelection
         /// Id alone when there is no param, otherwise joined with an underscore, e.g. "tone" and
         /// "formal" give "tone_formal".
         /// </summary>
-        public override string ResolveId() => string.IsNullOrEmpty(Param) ? Id! : Id! + "_" + Param;
+        public override string ResolveId() => string.IsNullOrEmpty(Param) ? Id : Id + "_" + Param;
 
         public override void Activate(string text, string textLang, Action<string> callback, Action<Exception> errorCallback)
         {

@@ -54,11 +54,11 @@ internal static class ActionSelectorUtils
 
     public static ActionSelectorActions GetListBoxAction(KeyEventArgs e)
     {
-        var control = e.KeyModifiers.HasFlag(KeyModifiers.Control);
+        var controlPressed = e.KeyModifiers.HasFlag(KeyModifiers.Control);
         return e.Key switch
         {
             Key.Escape => ActionSelectorActions.Cancel,
-            Key.Enter when control => ActionSelectorActions.AsIs,
+            Key.Enter when controlPressed => ActionSelectorActions.AsIs,
             Key.Enter => ActionSelectorActions.Activate,
             Key.Up => ActionSelectorActions.PrevRow,
             Key.Down => ActionSelectorActions.NextRow,

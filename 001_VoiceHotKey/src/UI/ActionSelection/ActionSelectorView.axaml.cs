@@ -239,9 +239,9 @@ internal partial class ActionSelectorView : ReactiveWindow<ActionSelectorViewMod
                     SelectOptionByIndex(false, option.Index);
                     return;
                 }
-                var activateUC = action == ActionSelectorActions.ActivateInPlace;
+                var inPlace = action == ActionSelectorActions.ActivateInPlace;
 
-                ((ActionSelectorViewModel)DataContext!).ActivateAction(model, activateUC, Close);
+                ((ActionSelectorViewModel)DataContext!).ActivateAction(model, inPlace, Close);
                 break;
             }
             case ActionSelectorActions.Next:

@@ -72,7 +72,7 @@ namespace VoiceHotKey.UI.ActionSelection
                 // Inserting at a rising index keeps the prompts in their configured order, still
                 // ahead of the edit button.
                 int index = 0;
-                foreach (var model in customActions
+                foreach (var action in customActions
                     .Select(
                         x => new AIServerActionViewModel(
                             x.Item,
@@ -81,7 +81,7 @@ namespace VoiceHotKey.UI.ActionSelection
                             _backendClient,
                             _appOptionsManager)))
                 {
-                    row.Items.Insert(index, model);
+                    row.Items.Insert(index, action);
                     index += 1;
                 }
             }
@@ -109,9 +109,9 @@ namespace VoiceHotKey.UI.ActionSelection
                     Header = string.IsNullOrEmpty(definitionRow[0].Header) ? string.Empty : definitionRow[0].Header + ":",
                     Items = new ObservableCollection<ActionViewModel>(
                         definitionRow
-                        .Select(r =>
+                        .Select(definition =>
                         {
-                            if (r is AIDefaultActionDefinition def)
+                            if (definition is AIDefaultActionDefinition def)
                             {
                                 return new AIServerDefaultActionViewModel(
                                     def,
@@ -119,9 +119,9 @@ namespace VoiceHotKey.UI.ActionSelection
                                     _backendClient,
                                     _appOptionsManager);
                             }
-                            if (r is LocalActionDefinition localDef)
+                            if (definition is LocalActionDefinition localDef)
                             {
-                                return new LocalActionViewModel(localDef) as ActionViewModel;
+                                return new LocalActionViewModel(localDef);
                             }
                             // Definitions of any other kind map to the shared None instance, which
                             // the Where below filters out.
@@ -201,9 +201,9 @@ namespace VoiceHotKey.UI.ActionSelection
 
         public void Undo()
         {
-            if (_history.TryPop(out var s))
+            if (_history.TryPop(out var previousText))
             {
-                FinalText = s;
+                FinalText = previousText;
             }
         }
 
@@ -228,7 +228,7 @@ namespace VoiceHotKey.UI.ActionSelection
             action.Activate(
                 FinalText,
                 TextLang,
-                r =>
+                result =>
                 {
                     IsBusy = false;
                     IsActivated = false;
@@ -261,14 +261,14 @@ namespace VoiceHotKey.UI.ActionSelection
                         // The previous text is pushed before being replaced, so Undo restores what
                         // was shown before this action.
                         _history.Push(FinalText);
-                        FinalText = r;
+                        FinalText = result;
                         if (!inPlace)
                         {
                             close();
                         }
                     });
                 },
-                er =>
+                exception =>
                 {
                     IsBusy = false;
                     IsActivated = false;
@@ -277,9 +277,9 @@ namespace VoiceHotKey.UI.ActionSelection
                     // Undo restores it.
                     Dispatcher.UIThread.Invoke(() =>
                     {
-                        Error = er;
+                        Error = exception;
                         _history.Push(FinalText);
-                        FinalText = er.Message;
+                        FinalText = exception.Message;
                         if (!inPlace)
                         {
                             close();

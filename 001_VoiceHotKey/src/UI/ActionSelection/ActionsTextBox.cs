@@ -33,20 +33,20 @@ namespace VoiceHotKey.UI.ActionSelection
         public bool IsCursorOnLastLine()
         {
             int caretIndex = CaretIndex;
-            var tb = this.FindDescendantOfType<TextPresenter>();
-            if (tb == null)
+            var presenter = this.FindDescendantOfType<TextPresenter>();
+            if (presenter == null)
             {
                 // Returns false before the template has created its presenter.
                 return false;
             }
 
-            if (tb.TextLayout.TextLines.Count < 2)
+            if (presenter.TextLayout.TextLines.Count < 2)
             {
                 return true;
             }
-            var index = tb.TextLayout.GetLineIndexFromCharacterIndex(caretIndex, false);
-            var length = tb.TextLayout.TextLines.Count;
-            return index == length - 1;
+            var index = presenter.TextLayout.GetLineIndexFromCharacterIndex(caretIndex, false);
+            var lineCount = presenter.TextLayout.TextLines.Count;
+            return index == lineCount - 1;
         }
 
         protected override void OnKeyDown(KeyEventArgs e)
@@ -60,16 +60,16 @@ namespace VoiceHotKey.UI.ActionSelection
                 return;
             }
 
-            var a = ActionSelectorUtils.GetTextBoxAction(e);
+            var action = ActionSelectorUtils.GetTextBoxAction(e);
             // Unmapped keys fall through to normal text editing.
-            if (a == ActionSelectorActions.None)
+            if (action == ActionSelectorActions.None)
             {
                 base.OnKeyDown(e);
                 return;
             }
 
             e.Handled = true;
-            Action?.Invoke(this, a);
+            Action?.Invoke(this, action);
         }
     }    
 }

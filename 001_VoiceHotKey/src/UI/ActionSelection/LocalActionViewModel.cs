@@ -23,7 +23,7 @@ namespace VoiceHotKey.UI.ActionSelection
 
         public override void Activate(string text, string textLang, Action<string> callback, Action<Exception> errorCallback)
         {
-            Logger.Trace($"local request {{type}} name {{name}} Text {{text}}", _definition.Id, _definition.Name, text);
+            Logger.Trace("local request {type} name {name} Text {text}", _definition.Id, _definition.Name, text);
             switch (_definition.Id)
             {
                 case LocalActionType.Uppercase:

@@ -5,11 +5,11 @@ namespace VoiceHotKey.UI.ActionSelection
     /// </summary>
     internal class ShowMoreActionViewModel : ActionViewModel
     {
-        private readonly ActionRowViewModel _toneRow;
+        private readonly ActionRowViewModel _row;
 
-        public ShowMoreActionViewModel(ActionRowViewModel toneRow)
+        public ShowMoreActionViewModel(ActionRowViewModel row)
         {
-            _toneRow = toneRow;
+            _row = row;
             DisplayName = "...";
         }
 
@@ -17,7 +17,7 @@ namespace VoiceHotKey.UI.ActionSelection
         {
             // The whole row becomes visible, including items already shown; the text goes back
             // unchanged.
-            foreach (var item in _toneRow.Items)
+            foreach (var item in _row.Items)
             {
                 item.IsVisible = true;
             }

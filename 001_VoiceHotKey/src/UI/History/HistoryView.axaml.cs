@@ -17,7 +17,7 @@ namespace VoiceHotKey.UI.History
         }
 
         /// <summary>
-        /// Wired from the XAML to both the recognised and translated text blocks of every record.
+        /// Wired from the XAML to both the transcribed and final text blocks of every record.
         /// </summary>
         [RequiresUnreferencedCode("Calls DynamicBehavior.")]
         private void InputElement_OnPointerReleased(object? sender, PointerReleasedEventArgs e)
@@ -32,9 +32,9 @@ namespace VoiceHotKey.UI.History
                         return;
                     }
 
-                    var app = App.ServiceProvider;
+                    var serviceProvider = App.ServiceProvider;
                     // Without the service provider nothing is copied and no notice is shown.
-                    if (app == null)
+                    if (serviceProvider == null)
                     {
                         return;
                     }
@@ -43,13 +43,13 @@ namespace VoiceHotKey.UI.History
                     if (!string.IsNullOrEmpty(tb.SelectedText))
                     {
                         GlobalDependencies.Clipboard?.SetTextAsync(tb.SelectedText);
-                        app.GetRequiredService<NotificationService>()
+                        serviceProvider.GetRequiredService<NotificationService>()
                             .Popup(Lang.Resources.CopiedToClipboard);
                     }
                     else
                     {
                         GlobalDependencies.Clipboard?.SetTextAsync(tb.Text);
-                        app.GetRequiredService<NotificationService>()
+                        serviceProvider.GetRequiredService<NotificationService>()
                             .Popup(Lang.Resources.CopiedToClipboard);
                     }
                 }

@@ -219,7 +219,7 @@ internal sealed class HistoryViewModel : ReactiveObject, IActivatableViewModel, 
         IsEmpty = true;
         var items = new List<HistoryItemViewModel>();
         var swTimestamp = Stopwatch.GetTimestamp();
-        await foreach (var i in _historyService.GetAsync())
+        await foreach (var item in _historyService.GetAsync())
         {
             // The check runs before adding, so loading stops once 301 items are held. At 301 the
             // loop breaks, so the list can show one more than 300.
@@ -228,7 +228,7 @@ internal sealed class HistoryViewModel : ReactiveObject, IActivatableViewModel, 
                 break;
             }
             IsEmpty = false;
-            items.Add(new HistoryItemViewModel(i, _audioFactory, _notificationService));
+            items.Add(new HistoryItemViewModel(item, _audioFactory, _notificationService));
         }
         Logger.Debug("History load took {time}", StopwatchUtils.GetElapsedTime(swTimestamp));
         // The whole collection is swapped in one step, so a bound view gets a single property

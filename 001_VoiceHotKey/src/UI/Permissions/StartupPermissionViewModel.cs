@@ -6,7 +6,7 @@ using ReactiveUI;
 namespace VoiceHotKey.UI.Permissions;
 
 /// <summary>
-/// StartüpPermission
+/// StartupPermission
 /// </summary>
 internal class StartupPermissionViewModel : ReactiveObject
 {
