@@ -40,7 +40,7 @@ public static class Global
     public static DateTime? DontRemindOnDate { get; set; }
 
     /// <summary>
-    /// The last time (UTC) the user used the program.
+    /// The last time (UTC) the user used the program or was reminded to use it.
     /// </summary>
     public static DateTime LastRemindTimestamp => new(Interlocked.Read(ref _lastRemindTimestampTicks), DateTimeKind.Utc);
 

@@ -66,9 +66,9 @@ public class ReplacePattern
         var inSpecialEscape = false;
         var patternTokenCase = PatternTokenCase.Default;
         var startIndex = 0;
-        for (var reI = 0; reI < _replaceText.Length; reI++)
+        for (var i = 0; i < _replaceText.Length; i++)
         {
-            var c = _replaceText[reI];
+            var c = _replaceText[i];
             if (c == '\\')
             {
                 // A doubled backslash yields one literal backslash, e.g. "a\\b" gives tokens "a",
@@ -77,13 +77,13 @@ public class ReplacePattern
                 {
                     this.AddTextToken(@"\", patternTokenCase);
                     inSpecialEscape = false;
-                    startIndex = reI + 1;
+                    startIndex = i + 1;
                 }
                 else
                 {
-                    this.AddTextToken(startIndex, reI, patternTokenCase);
+                    this.AddTextToken(startIndex, i, patternTokenCase);
                     inSpecialEscape = true;
-                    startIndex = reI+1;
+                    startIndex = i+1;
                 }
             }
             else if (inSpecialEscape)
@@ -122,7 +122,7 @@ public class ReplacePattern
                 }
 
                 inSpecialEscape = false;
-                startIndex = reI+1;
+                startIndex = i+1;
             }
         }
 

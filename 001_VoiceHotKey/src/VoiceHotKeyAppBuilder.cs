@@ -194,12 +194,12 @@ namespace VoiceHotKey
             if (locatorProperty == null)
                 throw new InvalidOperationException("Failed to get AvaloniaLocator.Current Property");
 
-            var locatorObj = locatorProperty.GetValue(null);
+            var locator = locatorProperty.GetValue(null);
 
-            if(locatorObj == null)
+            if(locator == null)
                 throw new InvalidOperationException("Failed to get AvaloniaLocator.Current Object");
 
-            var method = locatorObj.GetType()
+            var method = locator.GetType()
                 .GetMethod("GetService", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
 
             if (method == null)
@@ -207,7 +207,7 @@ namespace VoiceHotKey
 
             // If the locator has no clipboard registered, the result is not an IClipboard and the
             // throw below is reached.
-            var clipboardObj = method.Invoke(locatorObj, new object?[] { typeof(IClipboard) });
+            var clipboardObj = method.Invoke(locator, new object?[] { typeof(IClipboard) });
 
             if(clipboardObj is IClipboard clipboard)
                 return clipboard;

@@ -32,7 +32,7 @@ internal class ActivationContextManager
         _appOptionsManager = appOptionsManager;
     }
 
-    private ActivationContext TryNew()
+    private ActivationContext CreateNew()
     {
         lock (_lockObj)
         {
@@ -96,7 +96,7 @@ internal class ActivationContextManager
                 ClearContext();
                 // The new session takes this stroke's guid, since _currentStrokeGuid was set just
                 // above.
-                ctx = TryNew();
+                ctx = CreateNew();
                 return false;
             }
 

@@ -226,7 +226,7 @@ internal class ActivationMonitor : IDisposable
         ctx.Add(e, sourceDevice.StrokeGuid);
     }
 
-    private void OnKeyboardPressed(object? c, GlobalKeyboardHookEventArgs e)
+    private void OnKeyboardPressed(object? sender, GlobalKeyboardHookEventArgs e)
     {
         if (IgnoreKeyboard)
         {

@@ -37,7 +37,6 @@ namespace VoiceHotKey.Converters
             var keys = valueStr.Split('+')
                 .Select(HotKeyValue.ParseKeyOrDefault)
                 .Where(x => x != Avalonia.Input.Key.None)
-                .Select(x => x)
                 .OrderBy(HotKeyValue.KeyOrder)
                 .ToArray();
 

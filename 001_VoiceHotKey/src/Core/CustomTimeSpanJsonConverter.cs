@@ -16,14 +16,12 @@ public class CustomTimeSpanJsonConverter : JsonConverter<TimeSpan?>
         if (string.IsNullOrEmpty(value)) return null;
 
 
-        var isTimespan = TimeSpan.TryParse(value, out var timespan);
-        if (isTimespan) return timespan;
+        if (TimeSpan.TryParse(value, out var timespan)) return timespan;
 
 
-        // Retries with an hours prefix, so "05:30" read as minutes and seconds gives 00:05:30 if
-        // the first parse failed.
-        var isTimespan2 = TimeSpan.TryParse("00:" + value, out var timespan2);
-        if (isTimespan2) return timespan2;
+        // Retries with an hours prefix, so minutes and seconds with a fraction, such as "05:30.5",
+        // which the first parse rejects, give 00:05:30.5.
+        if (TimeSpan.TryParse("00:" + value, out var minutesAndSeconds)) return minutesAndSeconds;
 
         return null;
     }

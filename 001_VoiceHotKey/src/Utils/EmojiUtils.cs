@@ -32,13 +32,13 @@ static class EmojiUtils
     /// Before Windows 10, a few names use substitute emojis; names not in that table fall through
     /// to the default table.
     /// </summary>
-    private static readonly bool CompatibilityModel = !OperatingSystem.IsWindowsVersionAtLeast(10);
+    private static readonly bool CompatibilityMode = !OperatingSystem.IsWindowsVersionAtLeast(10);
 
     public static string GetEmoji(string original)
     {
-        if (CompatibilityModel)
+        if (CompatibilityMode)
         {
-            // CompatModel: map emojis to compatible
+            // Compatibility mode: use the substitute emojis
             var compatible = original switch
             {
                 TranslateTo => "🌏",
